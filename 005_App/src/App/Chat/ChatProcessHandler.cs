@@ -1,0 +1,446 @@
+namespace App.Chat {
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
+    using System.Data;
+    using VCLib.Common;
+    using VCLib.Entities;
+    using IxbeVel.Entities;
+    
+    
+    public sealed partial class ChatProcessHandler : Handlers.ProcessHandlerBase {
+        
+        public override System.Collections.Generic.List<Handlers.ProcessRegistration> GetServerProcesses() {
+            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = Core.BaseCalls.GetServerProcesses(this);
+            processes.Add(Core.ProcessRegistrationFactory.Create("ChatProcess", null));
+            return processes;
+        }
+        
+        public override System.Collections.Generic.List<Handlers.ProcessRegistration> GetUserProcesses() {
+            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = Core.BaseCalls.GetUserProcesses(this);
+            processes.Add(Core.ProcessRegistrationFactory.Create("REGISTER_USER", null));
+            processes.Add(Core.ProcessRegistrationFactory.Create("UNREGISTER_USER", null));
+            processes.Add(Core.ProcessRegistrationFactory.Create("REREGISTER_USER", null));
+            return processes;
+        }
+        
+        private void LoadReadDates() {
+            Queries.TableQuery query = Core.TableQueryFactory.Create();
+            Core.StateMachine.SetTableName(query, "IxbeVel.CHAT_MESSAGE");
+            Queries.SelectList select = Core.SelectListFactory.Create();
+            Core.SelectListBuilder.Add(select, Entities.ChatMessage.Sender);
+            Core.SelectListBuilder.Add(select, Core.ColumnFactory.FromExpression(Core.PathExpressionFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatMessage.ReceiverUser,
+                            Entities.ChatMessage.ReceiverGroup})));
+            Core.SelectListBuilder.Add(select, Core.AggregateFactory.Create(Entities.ChatMessage.SentDate));
+            query.Select = select;
+            Core.GroupByBuilder.Add(query, Entities.ChatMessage.Sender);
+            Core.GroupByBuilder.Add(query, Core.ColumnFactory.FromExpression(Core.PathExpressionFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatMessage.ReceiverUser,
+                            Entities.ChatMessage.ReceiverGroup})));
+            foreach (var row in (System.Collections.Generic.List<object[]>)Core.ManagementAgent.ExecuteRows(query))
+            {
+                dt.Add(Core.UserPairFactory.Create(((System.Guid)(row[0])), ((System.Guid)(row[1]))), ((System.DateTime)(row[2])));
+            }
+        }
+        
+        public override void DispatchPacket(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            string packetType = (string)Core.ConfigurationCache.GetParameter(process, "PacketType");
+            if (Core.SessionStore.AreEqual(packetType, "SendMessageProcess")) {
+                Core.ProtocolRegistry.InvokeSendMessage(this, process, output);
+            }
+            else if ((Core.SessionStore.AreEqual(packetType, "MessageReceiveProcess") 
+                        || Core.SessionStore.AreEqual(packetType, "MessageReadProcess"))) {
+                Core.ProtocolRegistry.InvokeChangeMessageStatus(this, process, output);
+            }
+            else if (Core.SessionStore.AreEqual(packetType, "InitChatProcess")) {
+                Core.ProtocolRegistry.InvokeInitChat(this, process, output);
+            }
+            else if (Core.SessionStore.AreEqual(packetType, "GetMessagesProcess")) {
+                Core.ProtocolRegistry.InvokeGetMessages(this, process, output);
+            }
+            else if (Core.SessionStore.AreEqual(packetType, "GetUsersProcess")) {
+                Core.ProtocolRegistry.InvokeGetUsers(this, process, output);
+            }
+            else if (Core.SessionStore.AreEqual(packetType, "GetNewMessagesInfoProcess")) {
+                Core.ProtocolRegistry.InvokeGetNewMessagesInfo(this, process, output);
+            }
+        }
+        
+        private void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            if ((this.dt.Count == 0)) {
+                Core.EventPublisher.InvokeLoadReadDates(this);
+            }
+            Entities.BaseUser user = ((Entities.BaseUser)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())));
+            Messaging.ChatUser clientTableData = Core.ChatUserFactory.Create();
+            Core.ClientRegistry.SetName(clientTableData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
+            Core.MessageEncoder.SetUserId(clientTableData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
+            Core.CallCenterBridge.SetOnline(clientTableData, true);
+            Messaging.ChatUser returnValue = clientTableData;
+            Core.ResponseCache.SetResult(output, process, returnValue);
+        }
+        
+        private void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            Queries.EntityQuery message = Core.EntityQueryFactory.Create();
+            Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
+            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.Status);
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.ReceiverUser}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.ReceiverGroup,
+                            Entities.ChatGroup.Name}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.SentDate}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_TEXT_MESSAGE"),
+                            Entities.ChatTextMessage.Text}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
+                            Entities.ChatDataMessage.Data,
+                            Entities.DataFile.FileName}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
+                            Entities.ChatDataMessage.Data,
+                            Entities.DataFile.FileSize}));
+            Core.ServiceBroker.SetLoadOptions(message, messageTable);
+            Queries.ConditionGroup whereConditions = Core.ConditionGroupFactory.CreateAnd();
+            Core.ConditionGroupBuilder.Add(whereConditions, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Core.ConditionGroupBuilder.Add(whereConditions, Core.ComparisonFactory.Create(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2), Queries.ComparisonOperator.LessThan));
+            message.Where = whereConditions;
+            Core.OrderByBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.SentDate}));
+            Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
+            System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages> getResult = new System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages>();
+            System.Collections.Generic.IEnumerator<Entities.EntityBase> enumerator = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            try {
+                while (Core.RequestParser.MoveNext(enumerator)) {
+                    Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
+                    System.Guid key = ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) == null) ? ((System.Guid)(Core.FileLoader.GetValue(Core.EntityIdReader.GetId(Core.ReceiverGroupReader.GetReceiverGroup(Core.UserMessageReader.GetMessage(messageRow)))))) : Core.OperationContext.ToGuid(Core.ReceiverUserReader.GetId(Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)))));
+                    Messaging.UserMessages userMessages;
+                    if ((!getResult.TryGetValue(key, out userMessages))) {
+                        userMessages = Core.ClientProxy.CreateUserMessages();
+                        userMessages.Messages = new System.Collections.Generic.List<Messaging.ChatMessageData>();
+                        if ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) != null)) {
+                            userMessages.UserId = new System.Nullable<System.Guid>(key);
+                        }
+                        else {
+                            userMessages.GroupId = new System.Nullable<System.Guid>(key);
+                        }
+                        getResult.Add(key, userMessages);
+                    }
+                    if ((Core.AlarmService.ToInt32(Core.StatusReader.GetStatus(messageRow)) == 0)) {
+                        Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(messageRow), 1);
+                        Core.LogFormatter.SetValue(Core.StatusDateReader.GetStatusDate(messageRow), Core.ResourceLoader.GetNow());
+                        Core.MessageFilter.Save(messageRow);
+                    }
+                    userMessages.Messages.Add(Core.MessageDataConverter.Convert(this, messageRow));
+                }
+            }
+            finally {
+                if ((enumerator != null)) {
+                    Core.StreamBuffer.Dispose(enumerator);
+                }
+            }
+            Core.ResponseCache.SetResult(output, process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(getResult.Values));
+        }
+        
+        private void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            Queries.ConditionGroup userTableGroup = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
+            Queries.ConditionGroup userWhere = Core.ConditionGroupFactory.CreateAnd();
+            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Queries.ColumnExpression senderPath = Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender});
+            Queries.ColumnExpression outerUserId = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Core.ThreadPoolManager.SetOuterLevel(outerUserId, 1);
+            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(senderPath, outerUserId));
+            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(userTableGroup, userWhere);
+            Queries.ConditionGroup userTableSides = Core.ConditionGroupFactory.CreateAnd();
+            Queries.Column receiverIdColumn = Entities.ChatUserMessage.User;
+            Queries.ColumnExpression outerUserId_2 = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Core.ThreadPoolManager.SetOuterLevel(outerUserId_2, 1);
+            Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(receiverIdColumn, outerUserId_2));
+            Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender}), Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Core.ConditionGroupBuilder.Add(userTableGroup, userTableSides);
+            Queries.TableQuery userTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_USER_MESSAGE", userTableGroup);
+            userTable.Top = 1;
+            userTable.Select = Entities.ChatUserMessage.StatusDate;
+            Queries.TableQuery sortedUserTable = userTable;
+            Core.SortBuilder.Add(sortedUserTable, Entities.ChatUserMessage.StatusDate, true);
+            Core.OrderByBuilder.Add(sortedUserTable, Entities.ChatUserMessage.Id);
+            Queries.ConditionGroup userPinGroup = Core.ConditionGroupFactory.CreateAnd();
+            Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.Owner, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Queries.ConditionGroup userPinGroup_2 = userPinGroup;
+            Queries.Column pinnedUserColumn = Entities.ChatPinnedUser.PinnedUser;
+            Queries.ColumnExpression outerUserId_3 = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Core.ThreadPoolManager.SetOuterLevel(outerUserId_3, 1);
+            Core.ConditionGroupBuilder.Add(userPinGroup_2, Core.ConditionFactory.Equal(pinnedUserColumn, outerUserId_3));
+            Queries.TableQuery pinnedUserTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_PINNED_USER", userPinGroup);
+            pinnedUserTable.Top = 1;
+            pinnedUserTable.Select = Core.ValueFactory.Create(true);
+            Queries.TableQuery userPinTable = pinnedUserTable;
+            Queries.TableQuery userColumnTable = Core.SubQueryFactory.Create("VCLib.BASE_USERS", null);
+            Queries.SelectList chatSelect = Core.SelectListFactory.Create();
+            Core.SelectListBuilder.Add(chatSelect, Entities.BaseUser.Id);
+            Core.SelectListBuilder.Add(chatSelect, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.BaseUser.Person,
+                            Entities.Person.FullName}));
+            Core.SelectListBuilder.Add(chatSelect, sortedUserTable);
+            Core.SelectListBuilder.Add(chatSelect, userPinTable);
+            userColumnTable.Select = chatSelect;
+            System.Collections.Generic.List<Messaging.ChatUser> returnValue = new System.Collections.Generic.List<Messaging.ChatUser>();
+            System.Collections.Generic.List<System.Guid> onlineUserIds = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<Clients.ActiveClient, System.Guid>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, System.Guid>(ChatProcessHandler.UserIdResolver.Instance.GetUserGuid)));
+            System.Guid myId = Core.OperationContext.ToGuid(Core.UserIdReader.GetId(((Entities.BaseUser)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())))));
+            Queries.QueryCommand dataReader = Core.CommandFactory.Create(userColumnTable);
+            try {
+                System.Data.IDataReader reader = Core.HeartbeatTimer.ExecuteReader(dataReader);
+                try {
+                    while (Core.ChunkWriter.Read(reader)) {
+                        object[] row = new object[Core.ConnectionPool.GetFieldCount(reader)];
+                        Core.RouteTable.GetValues(reader, row);
+                        System.Guid userId = ((System.Guid)(row[0]));
+                        System.Nullable<System.DateTime> lastDeliveredDate = (row[2] as System.Nullable<System.DateTime>);
+                        if ((Core.TimeoutPolicy.AreDifferent(userId, myId) == true)) {
+                            System.DateTime readMessageDate;
+                            if ((this.dt.TryGetValue(Core.UserPairFactory.Create(myId, userId), out readMessageDate) == true)) {
+                                lastDeliveredDate = new System.Nullable<System.DateTime>(readMessageDate);
+                            }
+                            if ((this.dt.TryGetValue(Core.UserPairFactory.Create(userId, myId), out readMessageDate) == true)) {
+                                if ((((lastDeliveredDate.HasValue == false) 
+                                            || Core.StateTracker.IsEarlier(lastDeliveredDate.Value, readMessageDate)) 
+                                            == true)) {
+                                    lastDeliveredDate = new System.Nullable<System.DateTime>(readMessageDate);
+                                }
+                            }
+                            if (((row[3] as System.Nullable<bool>).GetValueOrDefault() == true)) {
+                                lastDeliveredDate = new System.Nullable<System.DateTime>(System.DateTime.MaxValue);
+                            }
+                            Messaging.ChatUser row_2 = Core.ChatUserFactory.Create();
+                            Core.ClientRegistry.SetName(row_2, ((string)(row[1])));
+                            Core.MessageEncoder.SetUserId(row_2, userId);
+                            Core.CallCenterBridge.SetOnline(row_2, onlineUserIds.Contains(userId));
+                            Core.ChunkReader.SetLastReadDate(row_2, lastDeliveredDate);
+                            returnValue.Add(row_2);
+                        }
+                    }
+                }
+                finally {
+                    if ((reader != null)) {
+                        Core.StreamBuffer.Dispose(reader);
+                    }
+                }
+            }
+            finally {
+                if ((dataReader != null)) {
+                    Core.StreamBuffer.Dispose(dataReader);
+                }
+            }
+            Core.ResponseCache.SetResult(output, process, returnValue);
+        }
+        
+        private void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            ChatProcessHandler.MessageFilter lambdaLocals_2 = Core.MessageFilterFactory.Create();
+            lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6 = ((Messaging.ChatMessageData)(Core.StatusReporter.GetData(process)));
+            Entities.ChatUserMessage message = ((Entities.ChatUserMessage)(Core.SessionTracker.LoadEntity("IxbeVel.CHAT_USER_MESSAGE", Core.HandlerRegistry.GetId(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6))));
+            bool modified = false;
+            switch (Core.MessageStatusReader.GetStatus(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6)) {
+                case Messaging.MessageStatus.Delivered:
+                    Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 1);
+                    modified = true;
+                    break;
+                case Messaging.MessageStatus.Read:
+                    Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 2);
+                    modified = true;
+                    break;
+            }
+            if (modified) {
+                Core.MessageFilter.Save(message);
+                System.Collections.Generic.IEnumerable<Clients.ActiveClient> activeClients = System.Linq.Enumerable.Where<Clients.ActiveClient>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, bool>(lambdaLocals_2.IsMatchingMessage));
+                if (((activeClients != null) 
+                            && (System.Linq.Enumerable.Count<Clients.ActiveClient>(activeClients) > 0))) {
+                    System.Collections.Generic.IEnumerator<Clients.ActiveClient> enumerator = activeClients.GetEnumerator();
+                    try {
+                        while (Core.RequestParser.MoveNext(enumerator)) {
+                            Clients.ActiveClient client = enumerator.Current;
+                            VCLib.Common.Process messageUpdate = Core.ServiceHost.CreateProcess("MessageStatusChange", lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6);
+                            Core.MessageRouter.Send(client, messageUpdate);
+                        }
+                    }
+                    finally {
+                        if ((enumerator != null)) {
+                            Core.StreamBuffer.Dispose(enumerator);
+                        }
+                    }
+                }
+            }
+        }
+        
+        private void GetMessages(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            Messaging.GetMessagesRequest req = ((Messaging.GetMessagesRequest)(Core.StatusReporter.GetData(process)));
+            Queries.EntityQuery message = Core.EntityQueryFactory.Create();
+            Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
+            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.Status);
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.ReceiverUser}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.ReceiverGroup,
+                            Entities.ChatGroup.Name}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.SentDate}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_TEXT_MESSAGE"),
+                            Entities.ChatTextMessage.Text}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
+                            Entities.ChatDataMessage.Data,
+                            Entities.DataFile.FileName}));
+            Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
+                            Entities.ChatDataMessage.Data,
+                            Entities.DataFile.FileSize}));
+            Core.ServiceBroker.SetLoadOptions(message, messageTable);
+            Queries.ConditionGroup clientsTable = Core.ConditionGroupFactory.CreateAnd();
+            Queries.ConditionGroup sentTable = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
+            Queries.ConditionGroup clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender}), Core.ValueFactory.Create(req.UserId.Value)));
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(sentTable, clientDataGroup);
+            clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ValueFactory.Create(req.UserId.Value)));
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.Sender}), Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
+            Core.ConditionGroupBuilder.Add(sentTable, clientDataGroup);
+            Core.ConditionGroupBuilder.Add(clientsTable, sentTable);
+            message.Where = clientsTable;
+            Core.SortBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
+                            Entities.ChatUserMessage.Message,
+                            Entities.ChatMessage.SentDate}), true);
+            message.Top = req.PageSize;
+            message.Skip = (req.PageIndex * req.PageSize);
+            Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
+            System.Collections.Generic.List<Messaging.ChatMessageData> getResult = new System.Collections.Generic.List<Messaging.ChatMessageData>();
+            System.Collections.Generic.IEnumerator<Entities.EntityBase> enumerator_2 = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            try {
+                while (Core.RequestParser.MoveNext(enumerator_2)) {
+                    Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator_2.Current));
+                    getResult.Add(Core.MessageDataConverter.Convert(this, messageRow));
+                }
+            }
+            finally {
+                if ((enumerator_2 != null)) {
+                    Core.StreamBuffer.Dispose(enumerator_2);
+                }
+            }
+            Core.ResponseCache.SetResult(output, process, getResult);
+        }
+        
+        public override void HandleUserRegistration(Handlers.ProcessEvent processEvent, VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            Entities.BaseUser lostUser = null;
+            Entities.BaseUser user_2 = null;
+            if ((processEvent == Handlers.ProcessEvent.Executed)) {
+                string processName = Core.SecurityProvider.GetProcessName(process);
+                if (((Core.SessionStore.AreEqual(processName, "REGISTER_USER") == true) 
+                            || (Core.SessionStore.AreEqual(processName, "REREGISTER_USER") == true))) {
+                    Clients.RegisterUserProcess registerProcess = ((Clients.RegisterUserProcess)(Core.StatusReporter.GetData(process)));
+                    Core.ProtocolHandler.Prepare(registerProcess);
+                    if ((((Collections.SyncDictionary<System.Guid, Entities.BaseUser>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user_2) == true)) {
+                        Messaging.ChatUser userData = Core.ChatUserFactory.Create();
+                        Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user_2))));
+                        Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user_2)));
+                        Core.CallCenterBridge.SetOnline(userData, true);
+                        Messaging.ChatUser clientJson = userData;
+                        Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserRegister", clientJson));
+                    }
+                }
+                else if ((Core.SessionStore.AreEqual(processName, "UNREGISTER_USER") == true)) {
+                    if ((Core.ConfigurationCache.FindParameter(process, "FromCleanupThread") == null)) {
+                        Clients.ActiveClient activeClient = (Core.StatusReporter.GetData(process) as Clients.ActiveClient);
+                        if ((activeClient == null)) {
+                            activeClient = ((Clients.ActiveClient)(Core.CallbackInvoker.GetCurrentClient()));
+                        }
+                        if ((((Collections.SyncDictionary<System.Guid, Entities.BaseUser>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(activeClient))))), ref lostUser) == true)) {
+                            Messaging.ChatUser userData_2 = Core.ChatUserFactory.Create();
+                            Core.ClientRegistry.SetName(userData_2, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
+                            Core.MessageEncoder.SetUserId(userData_2, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
+                            Core.CallCenterBridge.SetOnline(userData_2, true);
+                            Messaging.ChatUser clientJson = userData_2;
+                            Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", clientJson));
+                        }
+                    }
+                }
+            }
+        }
+        
+        private void SendToAllClients(VCLib.Common.Process process) {
+            foreach (Clients.ActiveClient client in Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients)) {
+                Core.MessageRouter.Send(client, process);
+            }
+        }
+        
+        public ChatProcessHandler() : 
+                base() {
+            this.dt = new System.Collections.Generic.Dictionary<Messaging.UserPair, System.DateTime>();
+        }
+        
+        [System.Serializable()]
+        internal sealed class UserIdResolver {
+            
+            public static readonly ChatProcessHandler.UserIdResolver Instance = Core.FolderWatcher.CreateUserIdResolver();
+            
+            public UserIdResolver() {
+            }
+            
+            internal System.Guid GetUserGuid(Clients.ActiveClient client) {
+                return ((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client)))));
+            }
+        }
+        
+        internal sealed partial class UserGuidFilter {
+            
+            public UserGuidFilter() {
+            }
+            
+            internal bool IsUserKnown(Clients.ActiveClient client) {
+                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), Core.NotificationQueue.GetValue(Core.MessageDataReader.GetUserId(ee)));
+            }
+        }
+        
+        internal sealed partial class MessageFilter {
+            
+            public MessageFilter() {
+            }
+            
+            internal bool IsMatchingMessage(Clients.ActiveClient client) {
+                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), ((object)(((Core.MessageDataReader.GetReceiverId(e20bb7caae0c4802ad51d8094781dcd6) == null) 
+                                        ? Core.HandlerRegistry.GetSenderId(e20bb7caae0c4802ad51d8094781dcd6) : Core.NotificationQueue.GetValue(Core.MessageDataReader.GetReceiverId(e20bb7caae0c4802ad51d8094781dcd6))))));
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using VCLib.Server;
+
+namespace Chat
+{
+    public partial class ChatModule : ServerModule
+    {
+        /// <summary>
+        /// Both handlers are enabled by default; features selects which ones start active.
+        /// </summary>
+        public ChatModule(ModuleStarter starter, Options.ServiceOptions features = Options.ServiceOptions.Full)
+             : base(starter)
+        {
+            this.features = features;
+        }
+
+        public override string Title
+        {
+            get { return "IxbeVel"; }
+        }
+
+        public override void Register()
+        {
+            Core.ClientRegistry.Register(Domain);
+        }
+
+        public override void RegisterHolders()
+        {
+            // The chat holder starts active only when the Chat option is set; otherwise it is
+            // registered but not started.
+            var running = this.features.HasFlag(Options.ServiceOptions.Chat) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
+            Core.HolderRegistry.Add(
+                Domain
+                , Core.NameBuilder.Combine(Core.CompressionHelper.GetPrefix(this), "ChatProcessHolder")
+                , Core.ProcessMonitor.FromHandle(typeof(App.Chat.ChatProcessHandler).TypeHandle)
+                , running);
+
+            // The export holder depends on the Secure option, not a separate export flag.
+            running = this.features.HasFlag(Options.ServiceOptions.Secure) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
+            Core.HolderRegistry.Add(
+                Domain
+                , Core.NameBuilder.Combine(Core.CompressionHelper.GetPrefix(this), "EntityDataExportProcessHolder")
+                , Core.ProcessMonitor.FromHandle(typeof(EntityExport.EntityDataExportProcess).TypeHandle)
+                , running);
+        }
+
+        public override void OnSuspend()
+        {
+
+        }
+
+        public override void OnResume()
+        {
+
+        }
+
+        public override void OnClose()
+        {
+
+        }
+    }
+}
