@@ -1,4 +1,5 @@
 using VCLib.Server;
+using Core = App.Core;
 
 namespace Chat
 {
@@ -25,9 +26,9 @@ namespace Chat
 
         public override void RegisterHolders()
         {
-            // The chat holder starts active only when the Chat option is set; otherwise it is
+            // The chat holder starts active only when the Enabled option is set; otherwise it is
             // registered but not started.
-            var running = this.features.HasFlag(Options.ServiceOptions.Chat) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
+            var running = this.features.HasFlag(Options.ServiceOptions.Enabled) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
             Core.HolderRegistry.Add(
                 Domain
                 , Core.NameBuilder.Combine(Core.CompressionHelper.GetPrefix(this), "ChatProcessHolder")

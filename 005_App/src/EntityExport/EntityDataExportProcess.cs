@@ -6,6 +6,8 @@ using GEst.Common;
 using VCLib.Common;
 using VCLib.Expressions;
 using VCLib.Server;
+using IxbeVel.Entities;
+using Core = App.Core;
 
 namespace EntityExport
 {
@@ -53,7 +55,7 @@ namespace EntityExport
 
                     // Selects records of the common type whose key is in the list of filter
                     // values.
-                    var filter = Core.QueryFilterFactory.Create(Core.TokenValidator.GetName(_t), Core.ConditionFactory.Create(Core.FieldExpressionFactory.Create(Core.PipelineStage.GetName(Core.MessageDispatcher.GetKeyProperty(_t))), q, ComparisonOp.In));
+                    var filter = Core.QueryFilterFactory.Create(Core.TokenValidator.GetName(_t), Core.ConditionFactory.Create(Core.FieldExpressionFactory.Create(Core.PipelineStage.GetName(Core.MessageDispatcher.GetKeyProperty(_t))), q, ComparisonOperator.In));
 
                     var result = Core.FieldListFactory.Create();
                     // The type id goes first, so column 0 of every row is the type and property i
@@ -79,7 +81,7 @@ namespace EntityExport
 
                         Core.FieldListWriter.Add(result, expression);
                     }
-                    filter.Fields = result;
+                    filter.Select = result;
                     using (var command = Core.QueryRunner.Prepare(filter))
 
                     using (var memory = Core.WorkItemQueue.CreateStream())

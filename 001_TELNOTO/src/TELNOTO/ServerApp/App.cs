@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -6,11 +7,26 @@ using System.Timers;
 using VCLib.Common.Tasks;
 using Timer = System.Timers.Timer;
 using NativeCrypto;
+using VCLib.Server;
 
 namespace TELNOTO.ServerApp
 {
     public static class App
     {
+        /// <summary>
+        /// Starts the server: the crash log, the native library, the settings section and the chat
+        /// module; then it serves requests from standard input until the input ends.
+        /// </summary>
+        public static void Main()
+        {
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            NativeInterop.EnsureInitialized();
+            ConfigurationManager.GetSection("IxbeVel");
+            var starter = new ModuleStarter();
+            new Chat.ChatModule(starter);
+            starter.Start(ConfigurationManager.AppSettings["EntityDataFile"]);
+            starter.Serve(Console.In);
+        }
 
         /// <summary>
         /// Must not throw. If the log file fails, output falls back to the console, and then to the

@@ -24,11 +24,15 @@ namespace App.Text
         private partial struct StringSlot : ICharIndexer
         {
             public string Value;
+
+            public char this[int index] => Value[index];
         }
 
         private partial struct CharBuffer : ICharIndexer
         {
             public char[] Chars;
+
+            public char this[int index] => Chars[index];
         }
 
         public delegate void CommandHandler(string command);

@@ -1,10 +1,9 @@
 using System;
 using VCLib.Common.ServerEntities;
 using VCLib.Entities;
-using ebb5580dd49e4eacbb98bf941cd5e0c6;
-using k;
+using App.Core;
 
-namespace App.ChatData
+namespace IxbeVel.Entities
 {
     [CompanyEntity("55cfd724-48d3-4727-8aa3-386c75e9c23f", null, "IxbeVel.CHAT_DATA_MESSAGE", true)]
     [Serializable]
@@ -21,7 +20,7 @@ namespace App.ChatData
         /// <summary>
         /// Used when the entity is loaded from a stored record identified by pkValue.
         /// </summary>
-        protected ChatDataMessage(VCLib.Entities.EntityData od, ApartComponent apartment, object pkValue)
+        protected ChatDataMessage(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
             : base(od, apartment, pkValue)
         {
         }
@@ -33,15 +32,16 @@ namespace App.ChatData
         {
         }
         #region Object Model
-        protected override System.Collections.Generic.Dictionary<string, string> BuildSelectQuery(VCLib.Entities.EntityData __entity, ApartComponent __apartment, object __pkValue)
+        protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager __entity, VCLib.ExpressionsEx.Apartment __apartment, object __pkValue)
         {
-            return VCLib.Entities.EntitiesHelper.PropertyToField(this, __entity, __apartment, __pkValue);
+            return LocalSourceFactory.Create(__entity, __apartment, __pkValue);
         }
-        protected override VCLib.Entities.ILoader BuildDefaultQuery()
+        protected override VCLib.AccessLayer.Data BuildDefaultQuery()
         {
-            return VCLib.Entities.PropLoader.CreateLoader(ApartComponent.GetApartment(this));
+            return EntitySetFactory.Create(ConnectionHandle.GetApartment(this));
         }
         #endregion
+        public static readonly VCLib.Expressions.Column Data = FieldKeys.Register("ChatFile");
         /// <summary>
         /// ChatFile is kept as a child object under the key "ChatFile"; the getter and setter must
         /// use the same key.

@@ -155,8 +155,8 @@ namespace App.Accounts
 namespace App.Relations
 {
     /// <summary>
-    /// Immutable pair of users; the ids can only be set in the constructor. Equality is by
-    /// reference, because Equals is not overridden.
+    /// Immutable pair of users; the ids can only be set in the constructor. Two pairs of the same
+    /// ids are equal, so a pair finds its entry in a dictionary.
     /// </summary>
     public class UserPair
     {
@@ -166,6 +166,16 @@ namespace App.Relations
         {
             UserIdFrom = userIdFrom;
             UserIdTo = userIdTo;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is UserPair other && other.UserIdFrom == UserIdFrom && other.UserIdTo == UserIdTo;
+        }
+
+        public override int GetHashCode()
+        {
+            return UserIdFrom.GetHashCode() ^ (UserIdTo.GetHashCode() * 31);
         }
     }
 }
@@ -395,4 +405,31 @@ namespace App.Time
 
     }
 
+}
+
+namespace App.Messaging
+{
+    using App.Messages;
+
+    /// <summary>
+    /// The new messages of one conversation: with a user, or in a group.
+    /// </summary>
+    [Serializable]
+    public class UserMessages
+    {
+        public Guid? UserId;
+        public Guid? GroupId;
+        public List<Message> Messages;
+    }
+
+    /// <summary>
+    /// One page of the conversation with a user.
+    /// </summary>
+    [Serializable]
+    public class GetMessagesRequest
+    {
+        public Guid? UserId;
+        public int PageSize;
+        public int PageIndex;
+    }
 }

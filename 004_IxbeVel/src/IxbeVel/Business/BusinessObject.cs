@@ -10,7 +10,7 @@ namespace IxbeVel.Business
 	public class BusinessObject : BaseClass
 	{
 		protected BusinessObject(string DataName) : base(DataName) {}
-		protected BusinessObject(VCLib.IObjectOperator od, VCLib.Entities.ApartmentBase apartment, object pkValue) : base(od, apartment, pkValue) {}
+		protected BusinessObject(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		protected BusinessObject(SerializationInfo info, StreamingContext context) : base(info, context) {}
 	}
 }

@@ -3,8 +3,7 @@ using System.Runtime.Serialization;
 using VCLib.Entities;
 using App.Core;
 using IxbeVel.Business;
-using IxbeVel.Messaging;
-namespace IxbeVel.Chat
+namespace IxbeVel.Entities
 {
 	/// <summary>
 	///  聊天用户消息 (CHAT_USER_MESSAGE)
@@ -18,62 +17,62 @@ namespace IxbeVel.Chat
 		/// </summary>
 		public ChatUserMessage():base("IxbeVel.CHAT_USER_MESSAGE"){}
 		protected ChatUserMessage(string DataName) : base(DataName) {}
-		protected ChatUserMessage(VCLib.IObjectOperator od, VCLib.Entities.ApartmentBase apartment, object pkValue) : base(od, apartment, pkValue) {}
+		protected ChatUserMessage(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		/// <summary>
 		/// Deserialization constructor, needed because the class is marked serializable; field
 		/// values are restored by the base class.
 		/// </summary>
 		protected ChatUserMessage(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.Entities.ILocalSource CreateQuery(VCLib.IObjectOperator f, VCLib.Entities.ApartmentBase @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
 		{
 			return LocalSourceFactory.Create(f, @as, by);
 		}
 
-		protected override VCLib.Entities.ILocalSource CreateEntitySet()
+		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{
-			return EntitySetFactory.Create(ConnectionHandle.Of(this));
+			return EntitySetFactory.Create(ConnectionHandle.GetApartment(this));
 		}
 
 		/// <summary>聊天用户消息ID</summary>
-		public VCLib.Expressions.CidField ChatUserMessageID
+		public IdentityField ChatUserMessageID
 		{
 			get
 			{
-				return (VCLib.Expressions.CidField)FieldTable.Get(ObjectFields.Of(this), "ChatUserMessageID");
+				return (IdentityField)FieldLookup.Get(EntityFields.Of(this), "ChatUserMessageID");
 			}
 		}
 
 		/// <summary>更新时间</summary>
-		public VCLib.Expressions.DateTimeField UpdateTime
+		public DateTimeField UpdateTime
 		{
 			get
 			{
-				return (VCLib.Expressions.DateTimeField)FieldTable.Get(ObjectFields.Of(this), "UpdateTime");
+				return (DateTimeField)FieldLookup.Get(EntityFields.Of(this), "UpdateTime");
 			}
 		}
 
 		/// <summary>状态</summary>
-		public VCLib.Expressions.StringField Status
+		public TextField Status
 		{
 			get
 			{
-				return (VCLib.Expressions.StringField)FieldTable.Get(ObjectFields.Of(this), "Status");
+				return (TextField)FieldLookup.Get(EntityFields.Of(this), "Status");
 			}
 		}
 
 		/// <summary>用户</summary>
-		public VCLib.Common.Users Users
+		public UserEntity Users
 		{
 			get
 			{
 				// The stored reference is resolved into a Users object on each read; the setter
 				// stores the value as given.
-				return (VCLib.Common.Users)ObjectResolver.Resolve(FieldTable.Get(ObjectFields.Of(this), "Users"));
+				return (UserEntity)ObjectResolver.Resolve(FieldLookup.Get(EntityFields.Of(this), "Users"));
 			}
 			set
 			{
-				ValueStore.Set(FieldTable.Get(ObjectFields.Of(this), "Users"), value);
+				ValueStore.Assign(FieldLookup.Get(EntityFields.Of(this), "Users"), value);
 			}
 		}
 
@@ -84,11 +83,11 @@ namespace IxbeVel.Chat
 			{
 				// Resolved on each read like Users, so callers get a ChatMessage rather than the
 				// raw field value.
-				return (ChatMessage)ObjectResolver.Resolve(FieldTable.Get(ObjectFields.Of(this), "ChatMessage"));
+				return (ChatMessage)ObjectResolver.Resolve(FieldLookup.Get(EntityFields.Of(this), "ChatMessage"));
 			}
 			set
 			{
-				ValueStore.Set(FieldTable.Get(ObjectFields.Of(this), "ChatMessage"), value);
+				ValueStore.Assign(FieldLookup.Get(EntityFields.Of(this), "ChatMessage"), value);
 			}
 		}
 
@@ -98,11 +97,11 @@ namespace IxbeVel.Chat
 		/// </summary>
 		static ChatUserMessage()
 		{
-			ChatUserMessageIDField = FieldKeys.Create("ChatUserMessageID");
-			UpdateTimeField = FieldKeys.Create("UpdateTime");
-			StatusField = FieldKeys.Create("Status");
-			UsersField = FieldKeys.Create("Users");
-			ChatMessageField = FieldKeys.Create("ChatMessage");
+			Id = FieldKeys.Register("ChatUserMessageID");
+			StatusDate = FieldKeys.Register("UpdateTime");
+			StatusField = FieldKeys.Register("Status");
+			User = FieldKeys.Register("Users");
+			Message = FieldKeys.Register("ChatMessage");
 		}
 	}//end of ChatUserMessage
 }

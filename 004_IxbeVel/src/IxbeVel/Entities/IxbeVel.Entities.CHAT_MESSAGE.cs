@@ -70,12 +70,12 @@ namespace IxbeVel.Entities
 		{
 			// Static keys are registered before a subclass's own static constructor adds its keys.
 			chatMessageIdKey = FieldKeys.Register("ChatMessageID");
-			messageTimeKey = FieldKeys.Register("MessageTime");
-			userFromKey = FieldKeys.Register("UserFrom");
-			userToKey = FieldKeys.Register("UserTo");
+			SentDate = FieldKeys.Register("MessageTime");
+			Sender = FieldKeys.Register("UserFrom");
+			ReceiverUser = FieldKeys.Register("UserTo");
 			// Registered under "ChatGroup", the same name ChatGroupUser uses; each type keeps its
 			// own static key.
-			chatGroupKeyName = FieldKeys.Register("ChatGroup");
+			ReceiverGroup = FieldKeys.Register("ChatGroup");
 			chatUserMessagesKey = FieldKeys.Register("ChatUserMessages");
 		}
 	}

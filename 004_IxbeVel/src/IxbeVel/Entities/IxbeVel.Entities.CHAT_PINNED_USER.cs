@@ -51,7 +51,7 @@ namespace IxbeVel.Entities
 		{
 			// Field names here must match the getter strings exactly for lookups to succeed.
 			chatPinnedUserIdKey = FieldKeys.Register("ChatPinnedUserID");
-			usersKey = FieldKeys.Register("Users");
+			Owner = FieldKeys.Register("Users");
 			pinnedUserKey = FieldKeys.Register("PinnedUser");
 		}
 	}

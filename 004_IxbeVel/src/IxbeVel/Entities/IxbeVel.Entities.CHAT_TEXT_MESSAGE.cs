@@ -36,7 +36,7 @@ namespace IxbeVel.Entities
 		{
 			// Only the new key is registered; inherited keys come from ChatMessage's static
 			// constructor.
-			messageTextKey = FieldKeys.Register("MessageText");
+			Text = FieldKeys.Register("MessageText");
 		}
 	}
 }

@@ -7,6 +7,11 @@ namespace App.Chat {
     using VCLib.Common;
     using VCLib.Entities;
     using IxbeVel.Entities;
+    using Entities = IxbeVel.Entities;
+    using Queries = VCLib.Expressions;
+    using Clients = VCLib.Server.Clients;
+    using Handlers = VCLib.Server.Handlers;
+    using Collections = VCLib.Collections;
     
     
     public sealed partial class ChatProcessHandler : Handlers.ProcessHandlerBase {
@@ -25,7 +30,7 @@ namespace App.Chat {
             return processes;
         }
         
-        private void LoadReadDates() {
+        internal void LoadReadDates() {
             Queries.TableQuery query = Core.TableQueryFactory.Create();
             Core.StateMachine.SetTableName(query, "IxbeVel.CHAT_MESSAGE");
             Queries.SelectList select = Core.SelectListFactory.Create();
@@ -66,25 +71,28 @@ namespace App.Chat {
             else if (Core.SessionStore.AreEqual(packetType, "GetNewMessagesInfoProcess")) {
                 Core.ProtocolRegistry.InvokeGetNewMessagesInfo(this, process, output);
             }
+            else if (Core.SessionStore.AreEqual(packetType, "GetDateTime")) {
+                Core.ResponseCache.SetResult(output, process, Core.ResourceLoader.GetNow());
+            }
         }
         
-        private void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        internal void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             if ((this.dt.Count == 0)) {
                 Core.EventPublisher.InvokeLoadReadDates(this);
             }
-            Entities.BaseUser user = ((Entities.BaseUser)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())));
-            Messaging.ChatUser clientTableData = Core.ChatUserFactory.Create();
+            UserEntity user = ((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())));
+            Presence.UserPresence clientTableData = Core.ChatUserFactory.Create();
             Core.ClientRegistry.SetName(clientTableData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
             Core.MessageEncoder.SetUserId(clientTableData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
             Core.CallCenterBridge.SetOnline(clientTableData, true);
-            Messaging.ChatUser returnValue = clientTableData;
+            Presence.UserPresence returnValue = clientTableData;
             Core.ResponseCache.SetResult(output, process, returnValue);
         }
         
-        private void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        internal void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             Queries.EntityQuery message = Core.EntityQueryFactory.Create();
             Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
-            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.Status);
+            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.StatusField);
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}));
@@ -94,7 +102,7 @@ namespace App.Chat {
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.ReceiverGroup,
-                            Entities.ChatGroup.Name}));
+                            Entities.ChatGroup.nameKey}));
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}));
@@ -106,23 +114,23 @@ namespace App.Chat {
                             Entities.ChatUserMessage.Message,
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
-                            Entities.DataFile.FileName}));
+                            Entities.ChatFile.fileNameKey}));
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
-                            Entities.DataFile.FileSize}));
+                            Entities.ChatFile.fileSizeKey}));
             Core.ServiceBroker.SetLoadOptions(message, messageTable);
             Queries.ConditionGroup whereConditions = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(whereConditions, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
-            Core.ConditionGroupBuilder.Add(whereConditions, Core.ComparisonFactory.Create(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2), Queries.ComparisonOperator.LessThan));
+            Core.ConditionGroupBuilder.Add(whereConditions, Core.ComparisonFactory.Create(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2), Queries.ComparisonOperator.LessThan));
             message.Where = whereConditions;
             Core.OrderByBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}));
             Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
             System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages> getResult = new System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages>();
-            System.Collections.Generic.IEnumerator<Entities.EntityBase> enumerator = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
             try {
                 while (Core.RequestParser.MoveNext(enumerator)) {
                     Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
@@ -130,7 +138,7 @@ namespace App.Chat {
                     Messaging.UserMessages userMessages;
                     if ((!getResult.TryGetValue(key, out userMessages))) {
                         userMessages = Core.ClientProxy.CreateUserMessages();
-                        userMessages.Messages = new System.Collections.Generic.List<Messaging.ChatMessageData>();
+                        userMessages.Messages = new System.Collections.Generic.List<Messages.Message>();
                         if ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) != null)) {
                             userMessages.UserId = new System.Nullable<System.Guid>(key);
                         }
@@ -155,21 +163,21 @@ namespace App.Chat {
             Core.ResponseCache.SetResult(output, process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(getResult.Values));
         }
         
-        private void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        internal void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             Queries.ConditionGroup userTableGroup = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
             Queries.ConditionGroup userWhere = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
             Queries.ColumnExpression senderPath = Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender});
-            Queries.ColumnExpression outerUserId = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Queries.ColumnExpression outerUserId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
             Core.ThreadPoolManager.SetOuterLevel(outerUserId, 1);
             Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(senderPath, outerUserId));
-            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
             Core.ConditionGroupBuilder.Add(userTableGroup, userWhere);
             Queries.ConditionGroup userTableSides = Core.ConditionGroupFactory.CreateAnd();
             Queries.Column receiverIdColumn = Entities.ChatUserMessage.User;
-            Queries.ColumnExpression outerUserId_2 = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Queries.ColumnExpression outerUserId_2 = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
             Core.ThreadPoolManager.SetOuterLevel(outerUserId_2, 1);
             Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(receiverIdColumn, outerUserId_2));
             Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
@@ -185,8 +193,8 @@ namespace App.Chat {
             Queries.ConditionGroup userPinGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.Owner, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
             Queries.ConditionGroup userPinGroup_2 = userPinGroup;
-            Queries.Column pinnedUserColumn = Entities.ChatPinnedUser.PinnedUser;
-            Queries.ColumnExpression outerUserId_3 = Core.ColumnExpressionFactory.Create(Entities.BaseUser.Id);
+            Queries.Column pinnedUserColumn = Entities.ChatPinnedUser.pinnedUserKey;
+            Queries.ColumnExpression outerUserId_3 = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
             Core.ThreadPoolManager.SetOuterLevel(outerUserId_3, 1);
             Core.ConditionGroupBuilder.Add(userPinGroup_2, Core.ConditionFactory.Equal(pinnedUserColumn, outerUserId_3));
             Queries.TableQuery pinnedUserTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_PINNED_USER", userPinGroup);
@@ -195,16 +203,16 @@ namespace App.Chat {
             Queries.TableQuery userPinTable = pinnedUserTable;
             Queries.TableQuery userColumnTable = Core.SubQueryFactory.Create("VCLib.BASE_USERS", null);
             Queries.SelectList chatSelect = Core.SelectListFactory.Create();
-            Core.SelectListBuilder.Add(chatSelect, Entities.BaseUser.Id);
+            Core.SelectListBuilder.Add(chatSelect, UserEntity.IdColumn);
             Core.SelectListBuilder.Add(chatSelect, Core.PathFactory.Create(new Queries.PathElement[] {
-                            Entities.BaseUser.Person,
-                            Entities.Person.FullName}));
+                            UserEntity.PersonColumn,
+                            Person.FullNameColumn}));
             Core.SelectListBuilder.Add(chatSelect, sortedUserTable);
             Core.SelectListBuilder.Add(chatSelect, userPinTable);
             userColumnTable.Select = chatSelect;
-            System.Collections.Generic.List<Messaging.ChatUser> returnValue = new System.Collections.Generic.List<Messaging.ChatUser>();
+            System.Collections.Generic.List<Presence.UserPresence> returnValue = new System.Collections.Generic.List<Presence.UserPresence>();
             System.Collections.Generic.List<System.Guid> onlineUserIds = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<Clients.ActiveClient, System.Guid>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, System.Guid>(ChatProcessHandler.UserIdResolver.Instance.GetUserGuid)));
-            System.Guid myId = Core.OperationContext.ToGuid(Core.UserIdReader.GetId(((Entities.BaseUser)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())))));
+            System.Guid myId = Core.OperationContext.ToGuid(Core.UserIdReader.GetId(((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())))));
             Queries.QueryCommand dataReader = Core.CommandFactory.Create(userColumnTable);
             try {
                 System.Data.IDataReader reader = Core.HeartbeatTimer.ExecuteReader(dataReader);
@@ -229,7 +237,7 @@ namespace App.Chat {
                             if (((row[3] as System.Nullable<bool>).GetValueOrDefault() == true)) {
                                 lastDeliveredDate = new System.Nullable<System.DateTime>(System.DateTime.MaxValue);
                             }
-                            Messaging.ChatUser row_2 = Core.ChatUserFactory.Create();
+                            Presence.UserPresence row_2 = Core.ChatUserFactory.Create();
                             Core.ClientRegistry.SetName(row_2, ((string)(row[1])));
                             Core.MessageEncoder.SetUserId(row_2, userId);
                             Core.CallCenterBridge.SetOnline(row_2, onlineUserIds.Contains(userId));
@@ -252,17 +260,17 @@ namespace App.Chat {
             Core.ResponseCache.SetResult(output, process, returnValue);
         }
         
-        private void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        internal void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             ChatProcessHandler.MessageFilter lambdaLocals_2 = Core.MessageFilterFactory.Create();
-            lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6 = ((Messaging.ChatMessageData)(Core.StatusReporter.GetData(process)));
+            lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6 = ((Messages.Message)(Core.StatusReporter.GetData(process)));
             Entities.ChatUserMessage message = ((Entities.ChatUserMessage)(Core.SessionTracker.LoadEntity("IxbeVel.CHAT_USER_MESSAGE", Core.HandlerRegistry.GetId(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6))));
             bool modified = false;
             switch (Core.MessageStatusReader.GetStatus(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6)) {
-                case Messaging.MessageStatus.Delivered:
+                case MessageStatuses.MessageStatus.Delivered:
                     Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 1);
                     modified = true;
                     break;
-                case Messaging.MessageStatus.Read:
+                case MessageStatuses.MessageStatus.Read:
                     Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 2);
                     modified = true;
                     break;
@@ -289,11 +297,11 @@ namespace App.Chat {
             }
         }
         
-        private void GetMessages(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        internal void GetMessages(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             Messaging.GetMessagesRequest req = ((Messaging.GetMessagesRequest)(Core.StatusReporter.GetData(process)));
             Queries.EntityQuery message = Core.EntityQueryFactory.Create();
             Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
-            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.Status);
+            Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.StatusField);
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}));
@@ -303,7 +311,7 @@ namespace App.Chat {
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.ReceiverGroup,
-                            Entities.ChatGroup.Name}));
+                            Entities.ChatGroup.nameKey}));
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}));
@@ -315,12 +323,12 @@ namespace App.Chat {
                             Entities.ChatUserMessage.Message,
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
-                            Entities.DataFile.FileName}));
+                            Entities.ChatFile.fileNameKey}));
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
-                            Entities.DataFile.FileSize}));
+                            Entities.ChatFile.fileSizeKey}));
             Core.ServiceBroker.SetLoadOptions(message, messageTable);
             Queries.ConditionGroup clientsTable = Core.ConditionGroupFactory.CreateAnd();
             Queries.ConditionGroup sentTable = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
@@ -329,7 +337,7 @@ namespace App.Chat {
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}), Core.ValueFactory.Create(req.UserId.Value)));
-            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.Status, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
             Core.ConditionGroupBuilder.Add(sentTable, clientDataGroup);
             clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ValueFactory.Create(req.UserId.Value)));
@@ -345,8 +353,8 @@ namespace App.Chat {
             message.Top = req.PageSize;
             message.Skip = (req.PageIndex * req.PageSize);
             Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
-            System.Collections.Generic.List<Messaging.ChatMessageData> getResult = new System.Collections.Generic.List<Messaging.ChatMessageData>();
-            System.Collections.Generic.IEnumerator<Entities.EntityBase> enumerator_2 = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            System.Collections.Generic.List<Messages.Message> getResult = new System.Collections.Generic.List<Messages.Message>();
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator_2 = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
             try {
                 while (Core.RequestParser.MoveNext(enumerator_2)) {
                     Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator_2.Current));
@@ -362,20 +370,20 @@ namespace App.Chat {
         }
         
         public override void HandleUserRegistration(Handlers.ProcessEvent processEvent, VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
-            Entities.BaseUser lostUser = null;
-            Entities.BaseUser user_2 = null;
+            UserEntity lostUser = null;
+            UserEntity user_2 = null;
             if ((processEvent == Handlers.ProcessEvent.Executed)) {
                 string processName = Core.SecurityProvider.GetProcessName(process);
                 if (((Core.SessionStore.AreEqual(processName, "REGISTER_USER") == true) 
                             || (Core.SessionStore.AreEqual(processName, "REREGISTER_USER") == true))) {
                     Clients.RegisterUserProcess registerProcess = ((Clients.RegisterUserProcess)(Core.StatusReporter.GetData(process)));
                     Core.ProtocolHandler.Prepare(registerProcess);
-                    if ((((Collections.SyncDictionary<System.Guid, Entities.BaseUser>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user_2) == true)) {
-                        Messaging.ChatUser userData = Core.ChatUserFactory.Create();
+                    if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user_2) == true)) {
+                        Presence.UserPresence userData = Core.ChatUserFactory.Create();
                         Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user_2))));
                         Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user_2)));
                         Core.CallCenterBridge.SetOnline(userData, true);
-                        Messaging.ChatUser clientJson = userData;
+                        Presence.UserPresence clientJson = userData;
                         Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserRegister", clientJson));
                     }
                 }
@@ -385,12 +393,12 @@ namespace App.Chat {
                         if ((activeClient == null)) {
                             activeClient = ((Clients.ActiveClient)(Core.CallbackInvoker.GetCurrentClient()));
                         }
-                        if ((((Collections.SyncDictionary<System.Guid, Entities.BaseUser>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(activeClient))))), ref lostUser) == true)) {
-                            Messaging.ChatUser userData_2 = Core.ChatUserFactory.Create();
+                        if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(activeClient))))), ref lostUser) == true)) {
+                            Presence.UserPresence userData_2 = Core.ChatUserFactory.Create();
                             Core.ClientRegistry.SetName(userData_2, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
                             Core.MessageEncoder.SetUserId(userData_2, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
                             Core.CallCenterBridge.SetOnline(userData_2, true);
-                            Messaging.ChatUser clientJson = userData_2;
+                            Presence.UserPresence clientJson = userData_2;
                             Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", clientJson));
                         }
                     }
@@ -398,7 +406,7 @@ namespace App.Chat {
             }
         }
         
-        private void SendToAllClients(VCLib.Common.Process process) {
+        internal void SendToAllClients(VCLib.Common.Process process) {
             foreach (Clients.ActiveClient client in Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients)) {
                 Core.MessageRouter.Send(client, process);
             }
@@ -406,7 +414,7 @@ namespace App.Chat {
         
         public ChatProcessHandler() : 
                 base() {
-            this.dt = new System.Collections.Generic.Dictionary<Messaging.UserPair, System.DateTime>();
+            this.dt = new System.Collections.Generic.Dictionary<Relations.UserPair, System.DateTime>();
         }
         
         [System.Serializable()]
