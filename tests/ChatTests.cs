@@ -111,7 +111,7 @@ namespace Tests
 
             var change = server.TakeSent().Single();
             Assert.Equal("ann MessageStatusChange", change["client"] + " " + change["process"]);
-            Assert.Empty(((List<UserMessages>)server.Chat("ann", "GetNewMessagesInfoProcess")).SelectMany(u => u.Messages).Where(m => m.Text == "ping"));
+            Assert.DoesNotContain(((List<UserMessages>)server.Chat("ann", "GetNewMessagesInfoProcess")).SelectMany(u => u.Messages), m => m.Text == "ping");
             message.Recipient = null;
             message.Status = MessageStatus.Delivered;
             server.Chat("ann", "MessageReceiveProcess", message);

@@ -151,6 +151,7 @@ namespace VCLib.Client
 
         public VCLibDataForm()
         {
+            Size = new Size(640, 320);
             var list = new ListBox { Dock = DockStyle.Fill, Name = "Records" };
             ToolStrip = new ToolStrip { Dock = DockStyle.Top };
             Controls.Add(list);

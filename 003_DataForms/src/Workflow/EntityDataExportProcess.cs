@@ -77,11 +77,11 @@ namespace Workflow
             }
 
             //получаем записи для экспорта
-            List<ExportEntry> entityPaths = new List<ExportEntry>();
+            List<EntityFilter> entityPaths = new List<EntityFilter>();
             // Records are collected only after a path has been chosen, because a cancelled dialog
             // returns earlier.
             foreach (DataRecord op in QueryHelper.GetEntityPath<DataRecord>(process, null))
-                entityPaths.Add(new ExportEntry(op));
+                entityPaths.Add(new EntityFilter(op));
             process.SetToolStripMenuItems(entityPaths);
         }
 
