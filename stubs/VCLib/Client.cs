@@ -67,16 +67,9 @@ namespace VCLib.Client
         public static string GetString(string text, string key) => text;
     }
 
-    public class ProcessItem
+    public class ProcessItem : ProcessInfo
     {
-        public ProcessItem(string name, string description)
-        {
-            Name = name;
-            Description = description;
-        }
-
-        public string Name { get; }
-        public string Description { get; }
+        public ProcessItem(string name, string description) : base(name, description) { }
     }
 
     /// <summary>A form's records as the client has them: entity type name and key.</summary>
