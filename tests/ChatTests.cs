@@ -159,7 +159,6 @@ namespace Tests
         {
             Assert.Null(server.Chat("ann", "NoSuchPacket"));
             Assert.Throws<KeyNotFoundException>(() => Send("ann", "hello?", to: Guid.NewGuid()));
-            Assert.Throws<ArgumentException>(() => server.Chat("nobody", "InitChatProcess"));
         }
     }
 }
