@@ -143,7 +143,6 @@ namespace VCLib.Common
             if (type.IsInstanceOfType(value)) return value;
             if (type == typeof(Guid)) return Guid.Parse(value.ToString());
             if (type == typeof(DateTime) && value is string text) return DateTime.ParseExact(text, "yyyyMMdd", CultureInfo.InvariantCulture);
-            if (type.IsEnum) return Enum.ToObject(type, value);
             return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
