@@ -202,6 +202,7 @@ namespace VCLib.Entities
     public class Manager
     {
         readonly List<Data> records = new List<Data>();
+        readonly Dictionary<object, Data> byKey = new Dictionary<object, Data>();
         readonly Dictionary<string, int> numbers = new Dictionary<string, int>();
 
         internal IEnumerable<Data> Records => records;
@@ -209,14 +210,17 @@ namespace VCLib.Entities
         public Data Select(Apartment apartment, object key) => Get(key).Clone();
 
         internal Data Get(object key) =>
-            records.FirstOrDefault(r => Equals(r.Key, key)) ?? throw new KeyNotFoundException("No record has the key " + key);
+            key != null && byKey.TryGetValue(key, out var record) ? record : throw new KeyNotFoundException("No record has the key " + key);
 
+        /// <summary>Stores a copy of the record in place of the one with its key, or as a new one.</summary>
         internal void Save(Data data)
         {
             var key = data.Type.KeyProperty.Name;
             if (data.Get(key) == null) data.Values[key] = Guid.NewGuid();
-            records.RemoveAll(r => Equals(r.Key, data.Key));
-            records.Add(data.Clone());
+            var copy = data.Clone();
+            if (byKey.TryGetValue(copy.Key, out var stored)) records[records.IndexOf(stored)] = copy;
+            else records.Add(copy);
+            byKey[copy.Key] = copy;
         }
 
         /// <summary>The next number of a numbering, kept per entity type id and name.</summary>

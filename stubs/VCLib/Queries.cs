@@ -117,11 +117,10 @@ namespace VCLib.Expressions
         internal override object Evaluate(Row row) => value;
     }
 
+    /// <summary>A session parameter; the one there is, CurrentUserId, is the current user's id.</summary>
     public class Parameter : QueryExpression
     {
-        readonly SessionParameters parameter;
-
-        public Parameter(SessionParameters parameter) { this.parameter = parameter; }
+        public Parameter(SessionParameters parameter) { }
 
         internal override object Evaluate(Row row) => row.Apartment.Session.UserId;
     }
@@ -293,11 +292,9 @@ namespace VCLib.Expressions
     /// <summary>The fields an entity query loads with its records; the store always holds them all.</summary>
     public class LoadOptions
     {
-        readonly List<QueryExpression> paths = new List<QueryExpression>();
+        public LoadOptions(Column column) { }
 
-        public LoadOptions(Column column) { paths.Add(column); }
-
-        public void Include(ColumnExpression path) => paths.Add(path);
+        public void Include(ColumnExpression path) { }
     }
 
     public class EntityReader : List<BaseClass> { }

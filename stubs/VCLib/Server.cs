@@ -63,14 +63,9 @@ namespace VCLib.Server
 
     public class ProcessInfo
     {
-        public ProcessInfo(string name, string description)
-        {
-            Name = name;
-            Description = description;
-        }
+        public ProcessInfo(string name, string description) { Name = name; }
 
         public string Name { get; }
-        public string Description { get; }
     }
 
     /// <summary>Runs the processes that it lists.</summary>
