@@ -50,6 +50,9 @@ namespace Tests
         {
             var text = Export("IxbeVel.CHAT_TEXT_MESSAGE", "40000000-0000-0000-0000-000000000001").Single();
             Assert.Equal(new[] { "ChatMessageID", "MessageTime", "UserFrom", "UserTo", "MessageText" }, text.Attributes().Select(a => a.Name.LocalName));
+            var named = Export("IxbeVel.CHAT_MESSAGE", "40000000-0000-0000-0000-000000000002", "IxbeVel.CHAT_TEXT_MESSAGE", "40000000-0000-0000-0000-000000000001");
+            Assert.Equal(text.ToString(), named[0].ToString());
+            Assert.Equal("IxbeVel.CHAT_DATA_MESSAGE", named[1].Name.LocalName);
 
             var user = Export("IxbeVel.CHAT_TEXT_MESSAGE", "40000000-0000-0000-0000-000000000001", "VCLib.BASE_USERS", Server.Ben.ToString()).Single();
             Assert.Equal("VCLib.BASE_USERS", user.Name.LocalName);

@@ -45,8 +45,9 @@ namespace EntityExport
                     var _t = entityTypes.Aggregate((f, s) => Core.TypeComparer.IsCompatible(f, s, true) ? f : s);
 
                     // Only persistent, non-computed properties of a supported value type are
-                    // exported; their order fixes the column order read back below.
-                    var props = entityTypes.SelectMany(f => Core.PropertyLookup.GetProperties(f))
+                    // exported, each once though several types inherit it; their order fixes the
+                    // column order read back below.
+                    var props = entityTypes.SelectMany(f => Core.PropertyLookup.GetProperties(f)).Distinct()
                         .Where(f => !Core.ResponseBuilder.IsComputed(f) && Core.ResponseBuilder.IsPersistent(f) && Core.ErrorTranslator.IsSupported(Core.PropertyTypeReader.GetValueType(f)))
                         .ToList();
 
