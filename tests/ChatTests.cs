@@ -29,13 +29,13 @@ namespace Tests
             server.Run("ben", "REREGISTER_USER");
             server.Run("ann", "UNREGISTER_USER");
 
-            var sent = server.TakeSent().Select(s => (string)s["client"] + " " + s["process"] + " " + s["data"]["UserName"]).ToArray();
+            var sent = server.TakeSent().Select(s => (string)s["client"] + " " + s["process"] + " " + s["data"]["UserName"] + " " + s["data"]["IsOnline"]).ToArray();
             Assert.Equal(new[]
             {
-                "ann UserRegister Ann Ames",
-                "ann UserRegister Ben Bell", "ben UserRegister Ben Bell",
-                "ann UserRegister Ben Bell", "ben UserRegister Ben Bell",
-                "ben UserUnRegister Ann Ames",
+                "ann UserRegister Ann Ames True",
+                "ann UserRegister Ben Bell True", "ben UserRegister Ben Bell True",
+                "ann UserRegister Ben Bell True", "ben UserRegister Ben Bell True",
+                "ben UserUnRegister Ann Ames False",
             }, sent);
         }
 
@@ -143,6 +143,8 @@ namespace Tests
             Assert.Equal(new[] { true, false }, users.Select(u => u.IsOnline));
             Assert.Equal(new DateTime(2026, 12, 5), users[0].LastSeen);
             Assert.Equal(DateTime.MaxValue, users[1].LastSeen);
+            Send("ben", "news", to: Server.Ann);
+            Assert.Equal(DateTime.Today, ((List<UserPresence>)server.Chat("ben", "GetUsersProcess"))[0].LastSeen.Value.Date);
         }
 
         [Fact]

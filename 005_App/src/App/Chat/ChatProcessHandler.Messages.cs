@@ -39,6 +39,10 @@ namespace App.Chat {
             message.MessageTime.Value = now;
             message.MessageText.Value = data.Text;
             message.Save();
+            // Once InitChat has loaded the dates, the new message is the pair's last one.
+            if (dt.Count > 0) {
+                dt[new Relations.UserPair((Guid)sender.UserID, (data.Recipient != null) ? data.Recipient.UserId : data.GroupId)] = now;
+            }
             List<Messages.Message> result = new List<Messages.Message>();
             foreach (UserEntity recipient in recipients) {
                 ChatUserMessage row = new ChatUserMessage();

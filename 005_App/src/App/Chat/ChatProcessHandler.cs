@@ -397,7 +397,7 @@ namespace App.Chat {
                             Presence.UserPresence userData_2 = Core.ChatUserFactory.Create();
                             Core.ClientRegistry.SetName(userData_2, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
                             Core.MessageEncoder.SetUserId(userData_2, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
-                            Core.CallCenterBridge.SetOnline(userData_2, true);
+                            Core.CallCenterBridge.SetOnline(userData_2, false);
                             Presence.UserPresence clientJson = userData_2;
                             Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", clientJson));
                         }
