@@ -28,6 +28,16 @@ namespace Tests
                 var item = form.ToolStrip.Items.Cast<ToolStripItem>().Single();
                 Assert.Equal("Сохранить в xml", item.Text);
                 Assert.NotNull(item.Image);
+
+                // Each click opens the dialog again, also after a cancel.
+                var dialogs = new HashSet<Form>();
+                var timer = new Timer { Interval = 50 };
+                timer.Tick += (sender, e) => { foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != form && dialogs.Add(f)).ToList()) dialog.Close(); };
+                timer.Start();
+                item.PerformClick();
+                item.PerformClick();
+                timer.Stop();
+                Assert.Equal(2, dialogs.Count);
             }
 
             var path = Path.GetTempFileName();

@@ -168,10 +168,10 @@ namespace VCLib.Client
                 }
         }
 
-        /// <summary>Runs a process of a handler: Execute, then the server when it changed its properties, then Finish with the result.</summary>
+        /// <summary>Runs a process of a handler under a parent of its own that holds the form's records: Execute, then the server when it changed its properties, then Finish with the result.</summary>
         public void Run(ProcessBase handler, string processName)
         {
-            var process = new Process(processName) { Parent = formProcess };
+            var process = new Process(processName) { Parent = new Process(formProcess.Name, formProcess.Data) };
             var output = new ProcessOutput();
             handler.Execute(process, output);
             if (!process.PropertiesChanged) return;
