@@ -13,7 +13,7 @@ namespace App.Chat {
         /// <summary>
         /// The date of the last message from one user to another (or to a group), by the pair.
         /// </summary>
-        private Dictionary<Relations.UserPair, DateTime> dt;
+        private Dictionary<Relations.UserPair, DateTime> readDates;
 
         /// <summary>
         /// The current user sends a text to one user or to the members of one group: the message is stored
@@ -40,8 +40,8 @@ namespace App.Chat {
             message.MessageText.Value = data.Text;
             message.Save();
             // Once InitChat has loaded the dates, the new message is the pair's last one.
-            if (dt.Count > 0) {
-                dt[new Relations.UserPair((Guid)sender.UserID, (data.Recipient != null) ? data.Recipient.UserId : data.GroupId)] = now;
+            if (readDates.Count > 0) {
+                readDates[new Relations.UserPair((Guid)sender.UserID, (data.Recipient != null) ? data.Recipient.UserId : data.GroupId)] = now;
             }
             List<Messages.Message> result = new List<Messages.Message>();
             foreach (UserEntity recipient in recipients) {
@@ -52,10 +52,10 @@ namespace App.Chat {
                 row.UpdateTime.Value = now;
                 row.Save();
                 UserGuidFilter filter = new UserGuidFilter();
-                filter.ee = ToMessageData(row);
-                result.Add(filter.ee);
+                filter.data = ToMessageData(row);
+                result.Add(filter.data);
                 foreach (ActiveClient client in ClientManager.ActiveClients.Values.Where(filter.IsUserKnown)) {
-                    client.Send(new Process("SendMessageProcess", filter.ee));
+                    client.Send(new Process("SendMessageProcess", filter.data));
                 }
             }
             output.SetResult(process, result);
@@ -89,12 +89,12 @@ namespace App.Chat {
 
         internal sealed partial class UserGuidFilter {
             /// <summary>The message data whose recipient's clients the filter picks.</summary>
-            internal Messages.Message ee;
+            internal Messages.Message data;
         }
 
         internal sealed partial class MessageFilter {
             /// <summary>The message data whose status changed.</summary>
-            internal Messages.Message e20bb7caae0c4802ad51d8094781dcd6;
+            internal Messages.Message data;
         }
     }
 }

@@ -46,7 +46,7 @@ namespace App.Chat {
                             Entities.ChatMessage.ReceiverGroup})));
             foreach (var row in (System.Collections.Generic.List<object[]>)Core.ManagementAgent.ExecuteRows(query))
             {
-                dt.Add(Core.UserPairFactory.Create(((System.Guid)(row[0])), ((System.Guid)(row[1]))), ((System.DateTime)(row[2])));
+                readDates.Add(Core.UserPairFactory.Create(((System.Guid)(row[0])), ((System.Guid)(row[1]))), ((System.DateTime)(row[2])));
             }
         }
         
@@ -77,7 +77,7 @@ namespace App.Chat {
         }
         
         internal void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
-            if ((this.dt.Count == 0)) {
+            if ((this.readDates.Count == 0)) {
                 Core.EventPublisher.InvokeLoadReadDates(this);
             }
             UserEntity user = ((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())));
@@ -85,8 +85,7 @@ namespace App.Chat {
             Core.ClientRegistry.SetName(clientTableData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
             Core.MessageEncoder.SetUserId(clientTableData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
             Core.CallCenterBridge.SetOnline(clientTableData, true);
-            Presence.UserPresence returnValue = clientTableData;
-            Core.ResponseCache.SetResult(output, process, returnValue);
+            Core.ResponseCache.SetResult(output, process, clientTableData);
         }
         
         internal void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
@@ -128,15 +127,15 @@ namespace App.Chat {
             Core.OrderByBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}));
-            Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
-            System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages> getResult = new System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages>();
-            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            Queries.EntityReader reader = Core.QueryExecutor.Execute(message);
+            System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages> result = new System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages>();
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(reader);
             try {
                 while (Core.RequestParser.MoveNext(enumerator)) {
                     Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
                     System.Guid key = ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) == null) ? ((System.Guid)(Core.FileLoader.GetValue(Core.EntityIdReader.GetId(Core.ReceiverGroupReader.GetReceiverGroup(Core.UserMessageReader.GetMessage(messageRow)))))) : Core.OperationContext.ToGuid(Core.ReceiverUserReader.GetId(Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)))));
                     Messaging.UserMessages userMessages;
-                    if ((!getResult.TryGetValue(key, out userMessages))) {
+                    if ((!result.TryGetValue(key, out userMessages))) {
                         userMessages = Core.ClientProxy.CreateUserMessages();
                         userMessages.Messages = new System.Collections.Generic.List<Messages.Message>();
                         if ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) != null)) {
@@ -145,7 +144,7 @@ namespace App.Chat {
                         else {
                             userMessages.GroupId = new System.Nullable<System.Guid>(key);
                         }
-                        getResult.Add(key, userMessages);
+                        result.Add(key, userMessages);
                     }
                     if ((Core.AlarmService.ToInt32(Core.StatusReader.GetStatus(messageRow)) == 0)) {
                         Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(messageRow), 1);
@@ -160,7 +159,7 @@ namespace App.Chat {
                     Core.StreamBuffer.Dispose(enumerator);
                 }
             }
-            Core.ResponseCache.SetResult(output, process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(getResult.Values));
+            Core.ResponseCache.SetResult(output, process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(result.Values));
         }
         
         internal void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
@@ -176,10 +175,9 @@ namespace App.Chat {
             Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
             Core.ConditionGroupBuilder.Add(userTableGroup, userWhere);
             Queries.ConditionGroup userTableSides = Core.ConditionGroupFactory.CreateAnd();
-            Queries.Column receiverIdColumn = Entities.ChatUserMessage.User;
-            Queries.ColumnExpression outerUserId_2 = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
-            Core.ThreadPoolManager.SetOuterLevel(outerUserId_2, 1);
-            Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(receiverIdColumn, outerUserId_2));
+            Queries.ColumnExpression outerReceiverId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
+            Core.ThreadPoolManager.SetOuterLevel(outerReceiverId, 1);
+            Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, outerReceiverId));
             Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}), Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
@@ -187,35 +185,31 @@ namespace App.Chat {
             Queries.TableQuery userTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_USER_MESSAGE", userTableGroup);
             userTable.Top = 1;
             userTable.Select = Entities.ChatUserMessage.StatusDate;
-            Queries.TableQuery sortedUserTable = userTable;
-            Core.SortBuilder.Add(sortedUserTable, Entities.ChatUserMessage.StatusDate, true);
-            Core.OrderByBuilder.Add(sortedUserTable, Entities.ChatUserMessage.Id);
+            Core.SortBuilder.Add(userTable, Entities.ChatUserMessage.StatusDate, true);
+            Core.OrderByBuilder.Add(userTable, Entities.ChatUserMessage.Id);
             Queries.ConditionGroup userPinGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.Owner, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
-            Queries.ConditionGroup userPinGroup_2 = userPinGroup;
-            Queries.Column pinnedUserColumn = Entities.ChatPinnedUser.pinnedUserKey;
-            Queries.ColumnExpression outerUserId_3 = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
-            Core.ThreadPoolManager.SetOuterLevel(outerUserId_3, 1);
-            Core.ConditionGroupBuilder.Add(userPinGroup_2, Core.ConditionFactory.Equal(pinnedUserColumn, outerUserId_3));
+            Queries.ColumnExpression outerPinnedUserId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
+            Core.ThreadPoolManager.SetOuterLevel(outerPinnedUserId, 1);
+            Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.pinnedUserKey, outerPinnedUserId));
             Queries.TableQuery pinnedUserTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_PINNED_USER", userPinGroup);
             pinnedUserTable.Top = 1;
             pinnedUserTable.Select = Core.ValueFactory.Create(true);
-            Queries.TableQuery userPinTable = pinnedUserTable;
             Queries.TableQuery userColumnTable = Core.SubQueryFactory.Create("VCLib.BASE_USERS", null);
             Queries.SelectList chatSelect = Core.SelectListFactory.Create();
             Core.SelectListBuilder.Add(chatSelect, UserEntity.IdColumn);
             Core.SelectListBuilder.Add(chatSelect, Core.PathFactory.Create(new Queries.PathElement[] {
                             UserEntity.PersonColumn,
                             Person.FullNameColumn}));
-            Core.SelectListBuilder.Add(chatSelect, sortedUserTable);
-            Core.SelectListBuilder.Add(chatSelect, userPinTable);
+            Core.SelectListBuilder.Add(chatSelect, userTable);
+            Core.SelectListBuilder.Add(chatSelect, pinnedUserTable);
             userColumnTable.Select = chatSelect;
             System.Collections.Generic.List<Presence.UserPresence> returnValue = new System.Collections.Generic.List<Presence.UserPresence>();
             System.Collections.Generic.List<System.Guid> onlineUserIds = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<Clients.ActiveClient, System.Guid>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, System.Guid>(ChatProcessHandler.UserIdResolver.Instance.GetUserGuid)));
             System.Guid myId = Core.OperationContext.ToGuid(Core.UserIdReader.GetId(((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())))));
-            Queries.QueryCommand dataReader = Core.CommandFactory.Create(userColumnTable);
+            Queries.QueryCommand command = Core.CommandFactory.Create(userColumnTable);
             try {
-                System.Data.IDataReader reader = Core.HeartbeatTimer.ExecuteReader(dataReader);
+                System.Data.IDataReader reader = Core.HeartbeatTimer.ExecuteReader(command);
                 try {
                     while (Core.ChunkWriter.Read(reader)) {
                         object[] row = new object[Core.ConnectionPool.GetFieldCount(reader)];
@@ -224,10 +218,10 @@ namespace App.Chat {
                         System.Nullable<System.DateTime> lastDeliveredDate = (row[2] as System.Nullable<System.DateTime>);
                         if ((Core.TimeoutPolicy.AreDifferent(userId, myId) == true)) {
                             System.DateTime readMessageDate;
-                            if ((this.dt.TryGetValue(Core.UserPairFactory.Create(myId, userId), out readMessageDate) == true)) {
+                            if ((this.readDates.TryGetValue(Core.UserPairFactory.Create(myId, userId), out readMessageDate) == true)) {
                                 lastDeliveredDate = new System.Nullable<System.DateTime>(readMessageDate);
                             }
-                            if ((this.dt.TryGetValue(Core.UserPairFactory.Create(userId, myId), out readMessageDate) == true)) {
+                            if ((this.readDates.TryGetValue(Core.UserPairFactory.Create(userId, myId), out readMessageDate) == true)) {
                                 if ((((lastDeliveredDate.HasValue == false) 
                                             || Core.StateTracker.IsEarlier(lastDeliveredDate.Value, readMessageDate)) 
                                             == true)) {
@@ -237,12 +231,12 @@ namespace App.Chat {
                             if (((row[3] as System.Nullable<bool>).GetValueOrDefault() == true)) {
                                 lastDeliveredDate = new System.Nullable<System.DateTime>(System.DateTime.MaxValue);
                             }
-                            Presence.UserPresence row_2 = Core.ChatUserFactory.Create();
-                            Core.ClientRegistry.SetName(row_2, ((string)(row[1])));
-                            Core.MessageEncoder.SetUserId(row_2, userId);
-                            Core.CallCenterBridge.SetOnline(row_2, onlineUserIds.Contains(userId));
-                            Core.ChunkReader.SetLastReadDate(row_2, lastDeliveredDate);
-                            returnValue.Add(row_2);
+                            Presence.UserPresence user = Core.ChatUserFactory.Create();
+                            Core.ClientRegistry.SetName(user, ((string)(row[1])));
+                            Core.MessageEncoder.SetUserId(user, userId);
+                            Core.CallCenterBridge.SetOnline(user, onlineUserIds.Contains(userId));
+                            Core.ChunkReader.SetLastReadDate(user, lastDeliveredDate);
+                            returnValue.Add(user);
                         }
                     }
                 }
@@ -253,19 +247,19 @@ namespace App.Chat {
                 }
             }
             finally {
-                if ((dataReader != null)) {
-                    Core.StreamBuffer.Dispose(dataReader);
+                if ((command != null)) {
+                    Core.StreamBuffer.Dispose(command);
                 }
             }
             Core.ResponseCache.SetResult(output, process, returnValue);
         }
         
         internal void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
-            ChatProcessHandler.MessageFilter lambdaLocals_2 = Core.MessageFilterFactory.Create();
-            lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6 = ((Messages.Message)(Core.StatusReporter.GetData(process)));
-            Entities.ChatUserMessage message = ((Entities.ChatUserMessage)(Core.SessionTracker.LoadEntity("IxbeVel.CHAT_USER_MESSAGE", Core.HandlerRegistry.GetId(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6))));
+            ChatProcessHandler.MessageFilter filter = Core.MessageFilterFactory.Create();
+            filter.data = ((Messages.Message)(Core.StatusReporter.GetData(process)));
+            Entities.ChatUserMessage message = ((Entities.ChatUserMessage)(Core.SessionTracker.LoadEntity("IxbeVel.CHAT_USER_MESSAGE", Core.HandlerRegistry.GetId(filter.data))));
             bool modified = false;
-            switch (Core.MessageStatusReader.GetStatus(lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6)) {
+            switch (Core.MessageStatusReader.GetStatus(filter.data)) {
                 case MessageStatuses.MessageStatus.Delivered:
                     Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 1);
                     modified = true;
@@ -277,15 +271,14 @@ namespace App.Chat {
             }
             if (modified) {
                 Core.MessageFilter.Save(message);
-                System.Collections.Generic.IEnumerable<Clients.ActiveClient> activeClients = System.Linq.Enumerable.Where<Clients.ActiveClient>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, bool>(lambdaLocals_2.IsMatchingMessage));
+                System.Collections.Generic.IEnumerable<Clients.ActiveClient> activeClients = System.Linq.Enumerable.Where<Clients.ActiveClient>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, bool>(filter.IsMatchingMessage));
                 if (((activeClients != null) 
                             && (System.Linq.Enumerable.Count<Clients.ActiveClient>(activeClients) > 0))) {
                     System.Collections.Generic.IEnumerator<Clients.ActiveClient> enumerator = activeClients.GetEnumerator();
                     try {
                         while (Core.RequestParser.MoveNext(enumerator)) {
                             Clients.ActiveClient client = enumerator.Current;
-                            VCLib.Common.Process messageUpdate = Core.ServiceHost.CreateProcess("MessageStatusChange", lambdaLocals_2.e20bb7caae0c4802ad51d8094781dcd6);
-                            Core.MessageRouter.Send(client, messageUpdate);
+                            Core.MessageRouter.Send(client, Core.ServiceHost.CreateProcess("MessageStatusChange", filter.data));
                         }
                     }
                     finally {
@@ -330,61 +323,60 @@ namespace App.Chat {
                             Entities.ChatDataMessage.Data,
                             Entities.ChatFile.fileSizeKey}));
             Core.ServiceBroker.SetLoadOptions(message, messageTable);
-            Queries.ConditionGroup clientsTable = Core.ConditionGroupFactory.CreateAnd();
-            Queries.ConditionGroup sentTable = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
+            Queries.ConditionGroup whereConditions = Core.ConditionGroupFactory.CreateAnd();
+            Queries.ConditionGroup bothSides = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
             Queries.ConditionGroup clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}), Core.ValueFactory.Create(req.UserId.Value)));
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
-            Core.ConditionGroupBuilder.Add(sentTable, clientDataGroup);
+            Core.ConditionGroupBuilder.Add(bothSides, clientDataGroup);
             clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ValueFactory.Create(req.UserId.Value)));
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}), Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
-            Core.ConditionGroupBuilder.Add(sentTable, clientDataGroup);
-            Core.ConditionGroupBuilder.Add(clientsTable, sentTable);
-            message.Where = clientsTable;
+            Core.ConditionGroupBuilder.Add(bothSides, clientDataGroup);
+            Core.ConditionGroupBuilder.Add(whereConditions, bothSides);
+            message.Where = whereConditions;
             Core.SortBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}), true);
             message.Top = req.PageSize;
             message.Skip = (req.PageIndex * req.PageSize);
-            Queries.EntityReader dropMessagesReader = Core.QueryExecutor.Execute(message);
-            System.Collections.Generic.List<Messages.Message> getResult = new System.Collections.Generic.List<Messages.Message>();
-            System.Collections.Generic.IEnumerator<BaseClass> enumerator_2 = Core.MessageAssembler.GetEnumerator(dropMessagesReader);
+            Queries.EntityReader reader = Core.QueryExecutor.Execute(message);
+            System.Collections.Generic.List<Messages.Message> result = new System.Collections.Generic.List<Messages.Message>();
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(reader);
             try {
-                while (Core.RequestParser.MoveNext(enumerator_2)) {
-                    Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator_2.Current));
-                    getResult.Add(Core.MessageDataConverter.Convert(this, messageRow));
+                while (Core.RequestParser.MoveNext(enumerator)) {
+                    Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
+                    result.Add(Core.MessageDataConverter.Convert(this, messageRow));
                 }
             }
             finally {
-                if ((enumerator_2 != null)) {
-                    Core.StreamBuffer.Dispose(enumerator_2);
+                if ((enumerator != null)) {
+                    Core.StreamBuffer.Dispose(enumerator);
                 }
             }
-            Core.ResponseCache.SetResult(output, process, getResult);
+            Core.ResponseCache.SetResult(output, process, result);
         }
         
         public override void HandleUserRegistration(Handlers.ProcessEvent processEvent, VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             UserEntity lostUser = null;
-            UserEntity user_2 = null;
+            UserEntity user = null;
             if ((processEvent == Handlers.ProcessEvent.Executed)) {
                 string processName = Core.SecurityProvider.GetProcessName(process);
                 if (((Core.SessionStore.AreEqual(processName, "REGISTER_USER") == true) 
                             || (Core.SessionStore.AreEqual(processName, "REREGISTER_USER") == true))) {
                     Clients.RegisterUserProcess registerProcess = ((Clients.RegisterUserProcess)(Core.StatusReporter.GetData(process)));
                     Core.ProtocolHandler.Prepare(registerProcess);
-                    if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user_2) == true)) {
+                    if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user) == true)) {
                         Presence.UserPresence userData = Core.ChatUserFactory.Create();
-                        Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user_2))));
-                        Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user_2)));
+                        Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
+                        Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
                         Core.CallCenterBridge.SetOnline(userData, true);
-                        Presence.UserPresence clientJson = userData;
-                        Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserRegister", clientJson));
+                        Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserRegister", userData));
                     }
                 }
                 else if ((Core.SessionStore.AreEqual(processName, "UNREGISTER_USER") == true)) {
@@ -394,12 +386,11 @@ namespace App.Chat {
                             activeClient = ((Clients.ActiveClient)(Core.CallbackInvoker.GetCurrentClient()));
                         }
                         if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(activeClient))))), ref lostUser) == true)) {
-                            Presence.UserPresence userData_2 = Core.ChatUserFactory.Create();
-                            Core.ClientRegistry.SetName(userData_2, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
-                            Core.MessageEncoder.SetUserId(userData_2, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
-                            Core.CallCenterBridge.SetOnline(userData_2, false);
-                            Presence.UserPresence clientJson = userData_2;
-                            Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", clientJson));
+                            Presence.UserPresence userData = Core.ChatUserFactory.Create();
+                            Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
+                            Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
+                            Core.CallCenterBridge.SetOnline(userData, false);
+                            Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", userData));
                         }
                     }
                 }
@@ -414,7 +405,7 @@ namespace App.Chat {
         
         public ChatProcessHandler() : 
                 base() {
-            this.dt = new System.Collections.Generic.Dictionary<Relations.UserPair, System.DateTime>();
+            this.readDates = new System.Collections.Generic.Dictionary<Relations.UserPair, System.DateTime>();
         }
         
         [System.Serializable()]
@@ -436,7 +427,7 @@ namespace App.Chat {
             }
             
             internal bool IsUserKnown(Clients.ActiveClient client) {
-                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), Core.NotificationQueue.GetValue(Core.MessageDataReader.GetUserId(ee)));
+                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), Core.NotificationQueue.GetValue(Core.MessageDataReader.GetUserId(data)));
             }
         }
         
@@ -446,8 +437,8 @@ namespace App.Chat {
             }
             
             internal bool IsMatchingMessage(Clients.ActiveClient client) {
-                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), ((object)(((Core.MessageDataReader.GetReceiverId(e20bb7caae0c4802ad51d8094781dcd6) == null) 
-                                        ? Core.HandlerRegistry.GetSenderId(e20bb7caae0c4802ad51d8094781dcd6) : Core.NotificationQueue.GetValue(Core.MessageDataReader.GetReceiverId(e20bb7caae0c4802ad51d8094781dcd6))))));
+                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), ((object)(((Core.MessageDataReader.GetReceiverId(data) == null) 
+                                        ? Core.HandlerRegistry.GetSenderId(data) : Core.NotificationQueue.GetValue(Core.MessageDataReader.GetReceiverId(data))))));
             }
         }
     }
