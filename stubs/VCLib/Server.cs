@@ -71,11 +71,9 @@ namespace VCLib.Server
     /// <summary>Runs the processes that it lists.</summary>
     public abstract class ProcessHolder
     {
-        public virtual List<ProcessInfo> GetProcesses() => BaseProcesses();
-        public List<ProcessInfo> BaseProcesses() => new List<ProcessInfo>();
+        public virtual List<ProcessInfo> GetProcesses() => new List<ProcessInfo>();
 
-        public virtual void Execute(Process process, ProcessOutput output) => BaseExecute(process, output);
-        public void BaseExecute(Process process, ProcessOutput output) =>
+        public virtual void Execute(Process process, ProcessOutput output) =>
             throw new NotSupportedException(GetType().Name + " does not run " + process.Name);
     }
 
@@ -259,11 +257,9 @@ namespace VCLib.Server.Handlers
     /// <summary>A holder that gets the server processes it lists as packets, and the user processes it lists once they ran.</summary>
     public abstract class ProcessHandlerBase : ProcessHolder
     {
-        public virtual List<ProcessRegistration> GetServerProcesses() => BaseServerProcesses();
-        public List<ProcessRegistration> BaseServerProcesses() => new List<ProcessRegistration>();
+        public virtual List<ProcessRegistration> GetServerProcesses() => new List<ProcessRegistration>();
 
-        public virtual List<ProcessRegistration> GetUserProcesses() => BaseUserProcesses();
-        public List<ProcessRegistration> BaseUserProcesses() => new List<ProcessRegistration>();
+        public virtual List<ProcessRegistration> GetUserProcesses() => new List<ProcessRegistration>();
 
         public override List<ProcessInfo> GetProcesses() => GetServerProcesses().Cast<ProcessInfo>().ToList();
         public override void Execute(Process process, ProcessOutput output) => DispatchPacket(process, output);

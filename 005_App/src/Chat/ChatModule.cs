@@ -1,5 +1,4 @@
 using VCLib.Server;
-using Core = App.Core;
 
 namespace Chat
 {
@@ -21,7 +20,7 @@ namespace Chat
 
         public override void Register()
         {
-            Core.ClientRegistry.Register(Domain);
+            Domain.Register(typeof(IxbeVel.Business.BusinessObject).Assembly);
         }
 
         public override void RegisterHolders()
@@ -29,18 +28,16 @@ namespace Chat
             // The chat holder starts active only when the Enabled option is set; otherwise it is
             // registered but not started.
             var running = this.features.HasFlag(Options.ServiceOptions.Enabled) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
-            Core.HolderRegistry.Add(
-                Domain
-                , Core.NameBuilder.Combine(Core.CompressionHelper.GetPrefix(this), "ChatProcessHolder")
-                , Core.ProcessMonitor.FromHandle(typeof(App.Chat.ChatProcessHandler).TypeHandle)
+            Domain.AddHolder(
+                this.Title + "ChatProcessHolder"
+                , typeof(App.Chat.ChatProcessHandler)
                 , running);
 
             // The export holder depends on the Secure option, not a separate export flag.
             running = this.features.HasFlag(Options.ServiceOptions.Secure) ? ProcessStartState.startingAndActive : ProcessStartState.notStarted;
-            Core.HolderRegistry.Add(
-                Domain
-                , Core.NameBuilder.Combine(Core.CompressionHelper.GetPrefix(this), "EntityDataExportProcessHolder")
-                , Core.ProcessMonitor.FromHandle(typeof(EntityExport.EntityDataExportProcess).TypeHandle)
+            Domain.AddHolder(
+                this.Title + "EntityDataExportProcessHolder"
+                , typeof(EntityExport.EntityDataExportProcess)
                 , running);
         }
 

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
 using GEst.Common;
 using VCLib.Common;
 using VCLib.Expressions;
@@ -22,7 +25,7 @@ namespace EntityExport
         /// </summary>
         public override List<ProcessInfo> GetProcesses()
         {
-            var services = Core.ProcessList.GetBase(this);
+            var services = base.GetProcesses();
             services.Add(Core.ProcessInfoFactory.Create("EntityDataExportProcess", null));
             return services;
         }
@@ -31,32 +34,32 @@ namespace EntityExport
         {
             // Only the export process is handled here; every other name falls through to the base
             // implementation.
-            if (Core.SessionStore.AreEqual(Core.SecurityProvider.GetName(p), "EntityDataExportProcess"))
+            if (p.Name == "EntityDataExportProcess")
             {
-                var filters = (List<EntityFilter>)Core.StatusReporter.GetData(p);
+                var filters = (List<EntityFilter>)p.Data;
                 // An empty filter list produces no output at all, not an empty document.
                 if (filters.Count > 0)
 
                 {
-                    var entityTypes = filters.Select(x => Core.EntityTypeLookup.Find(x.GetTypeName())).Distinct().ToList();
+                    var entityTypes = filters.Select(x => EntityType.Find(x.GetTypeName())).Distinct().ToList();
 
                     // Folds the filter types into one query type: each pair keeps the first type
                     // when the compatibility check passes, otherwise the second.
-                    var _t = entityTypes.Aggregate((f, s) => Core.TypeComparer.IsCompatible(f, s, true) ? f : s);
+                    var queryType = entityTypes.Aggregate((f, s) => f.IsCompatible(s, true) ? f : s);
 
                     // Only persistent, non-computed properties of a supported value type are
                     // exported, each once though several types inherit it; their order fixes the
                     // column order read back below.
-                    var props = entityTypes.SelectMany(f => Core.PropertyLookup.GetProperties(f)).Distinct()
-                        .Where(f => !Core.ResponseBuilder.IsComputed(f) && Core.ResponseBuilder.IsPersistent(f) && Core.ErrorTranslator.IsSupported(Core.PropertyTypeReader.GetValueType(f)))
+                    var props = entityTypes.SelectMany(f => f.Properties).Distinct()
+                        .Where(f => !f.IsComputed && f.IsPersistent && f.ValueType.IsSerializable)
                         .ToList();
 
-                    var q = Core.ValueListFactory.Create(filters.Select(f => Core.ConstantFactory.Create(Core.FileLoader.GetValue(f.Value)))
+                    var keys = Core.ValueListFactory.Create(filters.Select(f => Core.ConstantFactory.Create(f.Value.Value))
                         .ToArray());
 
                     // Selects records of the common type whose key is in the list of filter
                     // values.
-                    var filter = Core.QueryFilterFactory.Create(Core.TokenValidator.GetName(_t), Core.ConditionFactory.Create(Core.FieldExpressionFactory.Create(Core.PipelineStage.GetName(Core.MessageDispatcher.GetKeyProperty(_t))), q, ComparisonOperator.In));
+                    var query = Core.QueryFilterFactory.Create(queryType.Name, Core.ConditionFactory.Create(Core.FieldExpressionFactory.Create(queryType.KeyProperty.Name), keys, ComparisonOperator.In));
 
                     var result = Core.FieldListFactory.Create();
                     // The type id goes first, so column 0 of every row is the type and property i
@@ -67,45 +70,44 @@ namespace EntityExport
                         QueryExpression expression;
                         // Properties declared on another type are reached through a path from
                         // their owner type.
-                        if (Core.OwnerLookup.GetOwner(prop) == _t)
+                        if (prop.Owner == queryType)
                         {
-                            expression = (Core.FieldExpressionFactory.Create(Core.PipelineStage.GetName(prop)));
+                            expression = Core.FieldExpressionFactory.Create(prop.Name);
                         }
                         else
                         {
                             expression = Core.PathExpressionFactory.Create(new QueryExpression[]
                             {
-                                Core.SourceExpressionFactory.Create(Core.TokenValidator.GetName(Core.OwnerLookup.GetOwner(prop))),
-                                (Core.FieldExpressionFactory.Create(Core.PipelineStage.GetName(prop)))
+                                Core.SourceExpressionFactory.Create(prop.Owner.Name),
+                                Core.FieldExpressionFactory.Create(prop.Name)
                             });
                         }
 
                         Core.FieldListWriter.Add(result, expression);
                     }
-                    filter.Select = result;
-                    using (var command = Core.QueryRunner.Prepare(filter))
+                    query.Select = result;
+                    using (var command = new QueryCommand(query))
 
-                    using (var memory = Core.WorkItemQueue.CreateStream())
+                    using (var stream = new MemoryStream())
                     {
-                        var stream = memory;
-                        var settings = Core.EndpointRegistry.CreateSettings();
-                        Core.DataMapper.SetEncoding(settings, Core.AddressBook.GetEncoding());
-                        Core.DiagnosticLogger.SetIndent(settings, true);
-                        using (var writer = Core.FileSystemWatcherAdapter.CreateWriter(stream, settings))
+                        var settings = new XmlWriterSettings();
+                        settings.Encoding = Encoding.UTF8;
+                        settings.Indent = true;
+                        using (var writer = XmlWriter.Create(stream, settings))
                         {
 
-                            Core.ValidationRule.WriteStartElement(writer, "EntityDataLoad");
-                            using (var reader = Core.HeartbeatTimer.ExecuteReader(command))
+                            writer.WriteStartElement("EntityDataLoad");
+                            using (var reader = command.ExecuteReader())
                             {
-                                while (Core.ChunkWriter.Read(reader))
+                                while (reader.Read())
                                 {
                                     // One slot for the type id plus one per exported property,
                                     // matching the field list built above.
                                     object[] vals = new object[props.Count + 1];
 
-                                    Core.RouteTable.GetValues(reader, vals);
-                                    var id = Core.EntityTypeIds.FromId((int)vals[0]);
-                                    Core.ValidationRule.WriteStartElement(writer, Core.TokenValidator.GetName(id));
+                                    reader.GetValues(vals);
+                                    var rowType = EntityType.FromId((int)vals[0]);
+                                    writer.WriteStartElement(rowType.Name);
 
                                     for (int i = 0; i < props.Count; i++)
                                     {
@@ -113,17 +115,17 @@ namespace EntityExport
                                         // Null columns and properties whose owner is not
                                         // compatible with the row's actual type are left out, so
                                         // each element carries only attributes that apply to it.
-                                        if (!(vals[i + 1] is DBNull) && Core.TypeComparer.IsCompatible(Core.OwnerLookup.GetOwner(prop), id, false))
+                                        if (!(vals[i + 1] is DBNull) && prop.Owner.IsCompatible(rowType, false))
                                         {
                                             object v = vals[i + 1];
                                             // References to the entity-type table are written as
                                             // the type name instead of the numeric id.
-                                            if (prop as ReferenceProperty != null && Core.SessionStore.AreEqual(Core.TokenValidator.GetName(Core.ReferenceTarget.GetTargetType((ReferenceProperty)prop)), "VCLib.ENTITIES"))
+                                            if (prop is ReferenceProperty reference && reference.TargetType.Name == "VCLib.ENTITIES")
                                             {
-                                                v = Core.TokenValidator.GetName(Core.EntityTypeIds.FromId((int)v));
+                                                v = EntityType.FromId((int)v).Name;
                                             }
-                                            else if (prop as ValueProperty != null
-                                                && Core.ChannelFactory.GetDataType(((ValueProperty)prop)) == GEst.Common.DataType.Date)
+                                            else if (prop is ValueProperty value
+                                                && value.DataType == GEst.Common.DataType.Date)
                                             {
 
                                                 // Dates are written as year, month and day with no
@@ -132,25 +134,25 @@ namespace EntityExport
                                                 v = ((DateTime)v).ToString("yyyyMMdd");
                                             }
 
-                                            Core.RetryScheduler.WriteAttribute(writer, Core.PipelineStage.GetName(prop), string.Format("{0}", v));
+                                            writer.WriteAttributeString(prop.Name, string.Format("{0}", v));
                                         }
                                     }
-                                    Core.TaskScheduler.WriteEndElement(writer);
+                                    writer.WriteEndElement();
 
                                 }
                             }
                             // Closes the root element; the writer is disposed before the stream is
                             // copied so buffered output is flushed.
-                            Core.TaskScheduler.WriteEndElement(writer);
+                            writer.WriteEndElement();
                         }
-                        Core.ResponseCache.SetResult(output, p, Core.AddressResolver.ToArray(stream));
+                        output.SetResult(p, stream.ToArray());
 
                     }
                 }
             }
             else
             {
-                Core.PayloadSerializer.ExecuteBase(this, p, output);
+                base.Execute(p, output);
             }
         }
     }

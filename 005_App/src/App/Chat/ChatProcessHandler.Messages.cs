@@ -19,7 +19,7 @@ namespace App.Chat {
         /// The current user sends a text to one user or to the members of one group: the message is stored
         /// with one CHAT_USER_MESSAGE of status 0 for each recipient, and reaches the recipients' clients.
         /// </summary>
-        internal void SendMessage(Process process, ProcessOutput output) {
+        private void SendMessage(Process process, ProcessOutput output) {
             Messages.Message data = (Messages.Message)process.Data;
             UserEntity sender = Session.Current.User;
             DateTime now = DateTime.Now;
@@ -48,7 +48,7 @@ namespace App.Chat {
                 ChatUserMessage row = new ChatUserMessage();
                 row.ChatMessage = message;
                 row.Users = recipient;
-                row.Status.Value = 0;
+                row.Status.Value = (int)MessageStatuses.MessageStatus.Pending;
                 row.UpdateTime.Value = now;
                 row.Save();
                 UserGuidFilter filter = new UserGuidFilter();
@@ -64,7 +64,7 @@ namespace App.Chat {
         /// <summary>
         /// The message data that clients get for one recipient's CHAT_USER_MESSAGE.
         /// </summary>
-        internal Messages.Message ToMessageData(ChatUserMessage row) {
+        private Messages.Message ToMessageData(ChatUserMessage row) {
             ChatMessage message = row.ChatMessage;
             ChatTextMessage text = message as ChatTextMessage;
             ChatGroup group = message.ChatGroup;

@@ -11,28 +11,27 @@ namespace App.Chat {
     using Queries = VCLib.Expressions;
     using Clients = VCLib.Server.Clients;
     using Handlers = VCLib.Server.Handlers;
-    using Collections = VCLib.Collections;
     
     
     public sealed partial class ChatProcessHandler : Handlers.ProcessHandlerBase {
         
         public override System.Collections.Generic.List<Handlers.ProcessRegistration> GetServerProcesses() {
-            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = Core.BaseCalls.GetServerProcesses(this);
+            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = base.GetServerProcesses();
             processes.Add(Core.ProcessRegistrationFactory.Create("ChatProcess", null));
             return processes;
         }
         
         public override System.Collections.Generic.List<Handlers.ProcessRegistration> GetUserProcesses() {
-            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = Core.BaseCalls.GetUserProcesses(this);
+            System.Collections.Generic.List<Handlers.ProcessRegistration> processes = base.GetUserProcesses();
             processes.Add(Core.ProcessRegistrationFactory.Create("REGISTER_USER", null));
             processes.Add(Core.ProcessRegistrationFactory.Create("UNREGISTER_USER", null));
             processes.Add(Core.ProcessRegistrationFactory.Create("REREGISTER_USER", null));
             return processes;
         }
         
-        internal void LoadReadDates() {
+        private void LoadReadDates() {
             Queries.TableQuery query = Core.TableQueryFactory.Create();
-            Core.StateMachine.SetTableName(query, "IxbeVel.CHAT_MESSAGE");
+            query.TableName = "IxbeVel.CHAT_MESSAGE";
             Queries.SelectList select = Core.SelectListFactory.Create();
             Core.SelectListBuilder.Add(select, Entities.ChatMessage.Sender);
             Core.SelectListBuilder.Add(select, Core.ColumnFactory.FromExpression(Core.PathExpressionFactory.Create(new Queries.PathElement[] {
@@ -44,53 +43,53 @@ namespace App.Chat {
             Core.GroupByBuilder.Add(query, Core.ColumnFactory.FromExpression(Core.PathExpressionFactory.Create(new Queries.PathElement[] {
                             Entities.ChatMessage.ReceiverUser,
                             Entities.ChatMessage.ReceiverGroup})));
-            foreach (var row in (System.Collections.Generic.List<object[]>)Core.ManagementAgent.ExecuteRows(query))
+            foreach (var row in query.ExecuteRows())
             {
                 readDates.Add(Core.UserPairFactory.Create(((System.Guid)(row[0])), ((System.Guid)(row[1]))), ((System.DateTime)(row[2])));
             }
         }
         
         public override void DispatchPacket(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
-            string packetType = (string)Core.ConfigurationCache.GetParameter(process, "PacketType");
-            if (Core.SessionStore.AreEqual(packetType, "SendMessageProcess")) {
-                Core.ProtocolRegistry.InvokeSendMessage(this, process, output);
+            string packetType = (string)process.GetParameter("PacketType");
+            if (packetType == "SendMessageProcess") {
+                SendMessage(process, output);
             }
-            else if ((Core.SessionStore.AreEqual(packetType, "MessageReceiveProcess") 
-                        || Core.SessionStore.AreEqual(packetType, "MessageReadProcess"))) {
-                Core.ProtocolRegistry.InvokeChangeMessageStatus(this, process, output);
+            else if (packetType == "MessageReceiveProcess" 
+                        || packetType == "MessageReadProcess") {
+                ChangeMessageStatus(process, output);
             }
-            else if (Core.SessionStore.AreEqual(packetType, "InitChatProcess")) {
-                Core.ProtocolRegistry.InvokeInitChat(this, process, output);
+            else if (packetType == "InitChatProcess") {
+                InitChat(process, output);
             }
-            else if (Core.SessionStore.AreEqual(packetType, "GetMessagesProcess")) {
-                Core.ProtocolRegistry.InvokeGetMessages(this, process, output);
+            else if (packetType == "GetMessagesProcess") {
+                GetMessages(process, output);
             }
-            else if (Core.SessionStore.AreEqual(packetType, "GetUsersProcess")) {
-                Core.ProtocolRegistry.InvokeGetUsers(this, process, output);
+            else if (packetType == "GetUsersProcess") {
+                GetUsers(process, output);
             }
-            else if (Core.SessionStore.AreEqual(packetType, "GetNewMessagesInfoProcess")) {
-                Core.ProtocolRegistry.InvokeGetNewMessagesInfo(this, process, output);
+            else if (packetType == "GetNewMessagesInfoProcess") {
+                GetNewMessagesInfo(process, output);
             }
-            else if (Core.SessionStore.AreEqual(packetType, "GetDateTime")) {
-                Core.ResponseCache.SetResult(output, process, Core.ResourceLoader.GetNow());
+            else if (packetType == "GetDateTime") {
+                output.SetResult(process, System.DateTime.Now);
             }
         }
         
-        internal void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        private void InitChat(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             if ((this.readDates.Count == 0)) {
-                Core.EventPublisher.InvokeLoadReadDates(this);
+                LoadReadDates();
             }
-            UserEntity user = ((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())));
-            Presence.UserPresence clientTableData = Core.ChatUserFactory.Create();
-            Core.ClientRegistry.SetName(clientTableData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
-            Core.MessageEncoder.SetUserId(clientTableData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
-            Core.CallCenterBridge.SetOnline(clientTableData, true);
-            Core.ResponseCache.SetResult(output, process, clientTableData);
+            UserEntity user = Session.Current.User;
+            Presence.UserPresence userData = Core.ChatUserFactory.Create();
+            userData.UserName = user.Person.FullName.ToString();
+            userData.UserId = (System.Guid)user.UserID;
+            userData.IsOnline = true;
+            output.SetResult(process, userData);
         }
         
-        internal void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        private void GetNewMessagesInfo(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             Queries.EntityQuery message = Core.EntityQueryFactory.Create();
-            Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
+            message.TableName = "IxbeVel.CHAT_USER_MESSAGE";
             Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.StatusField);
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
@@ -119,26 +118,26 @@ namespace App.Chat {
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
                             Entities.ChatFile.fileSizeKey}));
-            Core.ServiceBroker.SetLoadOptions(message, messageTable);
+            message.LoadOptions = messageTable;
             Queries.ConditionGroup whereConditions = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(whereConditions, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
-            Core.ConditionGroupBuilder.Add(whereConditions, Core.ComparisonFactory.Create(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2), Queries.ComparisonOperator.LessThan));
+            Core.ConditionGroupBuilder.Add(whereConditions, Core.ComparisonFactory.Create(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create((int)MessageStatuses.MessageStatus.Read), Queries.ComparisonOperator.LessThan));
             message.Where = whereConditions;
             Core.OrderByBuilder.Add(message, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.SentDate}));
-            Queries.EntityReader reader = Core.QueryExecutor.Execute(message);
+            Queries.EntityReader reader = message.Execute();
             System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages> result = new System.Collections.Generic.Dictionary<System.Guid, Messaging.UserMessages>();
-            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(reader);
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator = reader.GetEnumerator();
             try {
-                while (Core.RequestParser.MoveNext(enumerator)) {
+                while (enumerator.MoveNext()) {
                     Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
-                    System.Guid key = ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) == null) ? ((System.Guid)(Core.FileLoader.GetValue(Core.EntityIdReader.GetId(Core.ReceiverGroupReader.GetReceiverGroup(Core.UserMessageReader.GetMessage(messageRow)))))) : Core.OperationContext.ToGuid(Core.ReceiverUserReader.GetId(Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)))));
+                    System.Guid key = (messageRow.ChatMessage.UserTo == null) ? (System.Guid)messageRow.ChatMessage.ChatGroup.ChatGroupId.Value : (System.Guid)messageRow.ChatMessage.UserTo.UserID;
                     Messaging.UserMessages userMessages;
                     if ((!result.TryGetValue(key, out userMessages))) {
-                        userMessages = Core.ClientProxy.CreateUserMessages();
+                        userMessages = new Messaging.UserMessages();
                         userMessages.Messages = new System.Collections.Generic.List<Messages.Message>();
-                        if ((Core.ChatMessageReader.GetReceiverUser(Core.UserMessageReader.GetMessage(messageRow)) != null)) {
+                        if (messageRow.ChatMessage.UserTo != null) {
                             userMessages.UserId = new System.Nullable<System.Guid>(key);
                         }
                         else {
@@ -146,23 +145,23 @@ namespace App.Chat {
                         }
                         result.Add(key, userMessages);
                     }
-                    if ((Core.AlarmService.ToInt32(Core.StatusReader.GetStatus(messageRow)) == 0)) {
-                        Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(messageRow), 1);
-                        Core.LogFormatter.SetValue(Core.StatusDateReader.GetStatusDate(messageRow), Core.ResourceLoader.GetNow());
-                        Core.MessageFilter.Save(messageRow);
+                    if ((int)messageRow.Status == (int)MessageStatuses.MessageStatus.Pending) {
+                        messageRow.Status.Value = (int)MessageStatuses.MessageStatus.Delivered;
+                        messageRow.UpdateTime.Value = System.DateTime.Now;
+                        messageRow.Save();
                     }
-                    userMessages.Messages.Add(Core.MessageDataConverter.Convert(this, messageRow));
+                    userMessages.Messages.Add(ToMessageData(messageRow));
                 }
             }
             finally {
                 if ((enumerator != null)) {
-                    Core.StreamBuffer.Dispose(enumerator);
+                    enumerator.Dispose();
                 }
             }
-            Core.ResponseCache.SetResult(output, process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(result.Values));
+            output.SetResult(process, System.Linq.Enumerable.ToList<Messaging.UserMessages>(result.Values));
         }
         
-        internal void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        private void GetUsers(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             Queries.ConditionGroup userTableGroup = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
             Queries.ConditionGroup userWhere = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
@@ -170,13 +169,13 @@ namespace App.Chat {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender});
             Queries.ColumnExpression outerUserId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
-            Core.ThreadPoolManager.SetOuterLevel(outerUserId, 1);
+            outerUserId.OuterLevel = 1;
             Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(senderPath, outerUserId));
-            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(userWhere, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create((int)MessageStatuses.MessageStatus.Read)));
             Core.ConditionGroupBuilder.Add(userTableGroup, userWhere);
             Queries.ConditionGroup userTableSides = Core.ConditionGroupFactory.CreateAnd();
             Queries.ColumnExpression outerReceiverId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
-            Core.ThreadPoolManager.SetOuterLevel(outerReceiverId, 1);
+            outerReceiverId.OuterLevel = 1;
             Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, outerReceiverId));
             Core.ConditionGroupBuilder.Add(userTableSides, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
@@ -190,7 +189,7 @@ namespace App.Chat {
             Queries.ConditionGroup userPinGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.Owner, Core.ParameterFactory.Create(Queries.SessionParameters.CurrentUserId)));
             Queries.ColumnExpression outerPinnedUserId = Core.ColumnExpressionFactory.Create(UserEntity.IdColumn);
-            Core.ThreadPoolManager.SetOuterLevel(outerPinnedUserId, 1);
+            outerPinnedUserId.OuterLevel = 1;
             Core.ConditionGroupBuilder.Add(userPinGroup, Core.ConditionFactory.Equal(Entities.ChatPinnedUser.pinnedUserKey, outerPinnedUserId));
             Queries.TableQuery pinnedUserTable = Core.SubQueryFactory.Create("IxbeVel.CHAT_PINNED_USER", userPinGroup);
             pinnedUserTable.Top = 1;
@@ -205,25 +204,25 @@ namespace App.Chat {
             Core.SelectListBuilder.Add(chatSelect, pinnedUserTable);
             userColumnTable.Select = chatSelect;
             System.Collections.Generic.List<Presence.UserPresence> returnValue = new System.Collections.Generic.List<Presence.UserPresence>();
-            System.Collections.Generic.List<System.Guid> onlineUserIds = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<Clients.ActiveClient, System.Guid>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, System.Guid>(ChatProcessHandler.UserIdResolver.Instance.GetUserGuid)));
-            System.Guid myId = Core.OperationContext.ToGuid(Core.UserIdReader.GetId(((UserEntity)(Core.SessionUserReader.GetUser(Core.SessionAccessor.GetCurrentSession())))));
+            System.Collections.Generic.List<System.Guid> onlineUserIds = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<Clients.ActiveClient, System.Guid>(Clients.ClientManager.ActiveClients.Values, new System.Func<Clients.ActiveClient, System.Guid>(ChatProcessHandler.UserIdResolver.Instance.GetUserGuid)));
+            System.Guid myId = (System.Guid)Session.Current.User.UserID;
             Queries.QueryCommand command = Core.CommandFactory.Create(userColumnTable);
             try {
-                System.Data.IDataReader reader = Core.HeartbeatTimer.ExecuteReader(command);
+                System.Data.IDataReader reader = command.ExecuteReader();
                 try {
-                    while (Core.ChunkWriter.Read(reader)) {
-                        object[] row = new object[Core.ConnectionPool.GetFieldCount(reader)];
-                        Core.RouteTable.GetValues(reader, row);
+                    while (reader.Read()) {
+                        object[] row = new object[reader.FieldCount];
+                        reader.GetValues(row);
                         System.Guid userId = ((System.Guid)(row[0]));
                         System.Nullable<System.DateTime> lastDeliveredDate = (row[2] as System.Nullable<System.DateTime>);
-                        if ((Core.TimeoutPolicy.AreDifferent(userId, myId) == true)) {
+                        if (userId != myId) {
                             System.DateTime readMessageDate;
-                            if ((this.readDates.TryGetValue(Core.UserPairFactory.Create(myId, userId), out readMessageDate) == true)) {
+                            if (this.readDates.TryGetValue(Core.UserPairFactory.Create(myId, userId), out readMessageDate)) {
                                 lastDeliveredDate = new System.Nullable<System.DateTime>(readMessageDate);
                             }
-                            if ((this.readDates.TryGetValue(Core.UserPairFactory.Create(userId, myId), out readMessageDate) == true)) {
+                            if (this.readDates.TryGetValue(Core.UserPairFactory.Create(userId, myId), out readMessageDate)) {
                                 if ((((lastDeliveredDate.HasValue == false) 
-                                            || Core.StateTracker.IsEarlier(lastDeliveredDate.Value, readMessageDate)) 
+                                            || lastDeliveredDate.Value < readMessageDate) 
                                             == true)) {
                                     lastDeliveredDate = new System.Nullable<System.DateTime>(readMessageDate);
                                 }
@@ -232,68 +231,68 @@ namespace App.Chat {
                                 lastDeliveredDate = new System.Nullable<System.DateTime>(System.DateTime.MaxValue);
                             }
                             Presence.UserPresence user = Core.ChatUserFactory.Create();
-                            Core.ClientRegistry.SetName(user, ((string)(row[1])));
-                            Core.MessageEncoder.SetUserId(user, userId);
-                            Core.CallCenterBridge.SetOnline(user, onlineUserIds.Contains(userId));
-                            Core.ChunkReader.SetLastReadDate(user, lastDeliveredDate);
+                            user.UserName = (string)row[1];
+                            user.UserId = userId;
+                            user.IsOnline = onlineUserIds.Contains(userId);
+                            user.LastSeen = lastDeliveredDate;
                             returnValue.Add(user);
                         }
                     }
                 }
                 finally {
                     if ((reader != null)) {
-                        Core.StreamBuffer.Dispose(reader);
+                        reader.Dispose();
                     }
                 }
             }
             finally {
                 if ((command != null)) {
-                    Core.StreamBuffer.Dispose(command);
+                    command.Dispose();
                 }
             }
-            Core.ResponseCache.SetResult(output, process, returnValue);
+            output.SetResult(process, returnValue);
         }
         
-        internal void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+        private void ChangeMessageStatus(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             ChatProcessHandler.MessageFilter filter = Core.MessageFilterFactory.Create();
-            filter.data = ((Messages.Message)(Core.StatusReporter.GetData(process)));
-            Entities.ChatUserMessage message = ((Entities.ChatUserMessage)(Core.SessionTracker.LoadEntity("IxbeVel.CHAT_USER_MESSAGE", Core.HandlerRegistry.GetId(filter.data))));
+            filter.data = (Messages.Message)process.Data;
+            Entities.ChatUserMessage message = (Entities.ChatUserMessage)BaseClass.Load("IxbeVel.CHAT_USER_MESSAGE", filter.data.MessageId);
             bool modified = false;
-            switch (Core.MessageStatusReader.GetStatus(filter.data)) {
+            switch (filter.data.Status) {
                 case MessageStatuses.MessageStatus.Delivered:
-                    Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 1);
+                    message.Status.Value = (int)MessageStatuses.MessageStatus.Delivered;
                     modified = true;
                     break;
                 case MessageStatuses.MessageStatus.Read:
-                    Core.ListenerRegistry.SetValue(Core.StatusReader.GetStatus(message), 2);
+                    message.Status.Value = (int)MessageStatuses.MessageStatus.Read;
                     modified = true;
                     break;
             }
             if (modified) {
-                Core.MessageFilter.Save(message);
-                System.Collections.Generic.IEnumerable<Clients.ActiveClient> activeClients = System.Linq.Enumerable.Where<Clients.ActiveClient>(Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients), new System.Func<Clients.ActiveClient, bool>(filter.IsMatchingMessage));
+                message.Save();
+                System.Collections.Generic.IEnumerable<Clients.ActiveClient> activeClients = System.Linq.Enumerable.Where<Clients.ActiveClient>(Clients.ClientManager.ActiveClients.Values, new System.Func<Clients.ActiveClient, bool>(filter.IsMatchingMessage));
                 if (((activeClients != null) 
                             && (System.Linq.Enumerable.Count<Clients.ActiveClient>(activeClients) > 0))) {
                     System.Collections.Generic.IEnumerator<Clients.ActiveClient> enumerator = activeClients.GetEnumerator();
                     try {
-                        while (Core.RequestParser.MoveNext(enumerator)) {
+                        while (enumerator.MoveNext()) {
                             Clients.ActiveClient client = enumerator.Current;
-                            Core.MessageRouter.Send(client, Core.ServiceHost.CreateProcess("MessageStatusChange", filter.data));
+                            client.Send(new VCLib.Common.Process("MessageStatusChange", filter.data));
                         }
                     }
                     finally {
                         if ((enumerator != null)) {
-                            Core.StreamBuffer.Dispose(enumerator);
+                            enumerator.Dispose();
                         }
                     }
                 }
             }
         }
         
-        internal void GetMessages(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
-            Messaging.GetMessagesRequest req = ((Messaging.GetMessagesRequest)(Core.StatusReporter.GetData(process)));
+        private void GetMessages(VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
+            Messaging.GetMessagesRequest req = (Messaging.GetMessagesRequest)process.Data;
             Queries.EntityQuery message = Core.EntityQueryFactory.Create();
-            Core.StateMachine.SetTableName(message, "IxbeVel.CHAT_USER_MESSAGE");
+            message.TableName = "IxbeVel.CHAT_USER_MESSAGE";
             Queries.LoadOptions messageTable = Core.LoadOptionsFactory.Create(Entities.ChatUserMessage.StatusField);
             Core.LoadOptionsBuilder.Include(messageTable, Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
@@ -322,7 +321,7 @@ namespace App.Chat {
                             Core.TypeCastFactory.Create("IxbeVel.CHAT_DATA_MESSAGE"),
                             Entities.ChatDataMessage.Data,
                             Entities.ChatFile.fileSizeKey}));
-            Core.ServiceBroker.SetLoadOptions(message, messageTable);
+            message.LoadOptions = messageTable;
             Queries.ConditionGroup whereConditions = Core.ConditionGroupFactory.CreateAnd();
             Queries.ConditionGroup bothSides = Core.OperatorGroupFactory.Create(Queries.GroupOperator.Or);
             Queries.ConditionGroup clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
@@ -330,7 +329,7 @@ namespace App.Chat {
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Core.PathFactory.Create(new Queries.PathElement[] {
                             Entities.ChatUserMessage.Message,
                             Entities.ChatMessage.Sender}), Core.ValueFactory.Create(req.UserId.Value)));
-            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create(2)));
+            Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.StatusField, Core.ValueFactory.Create((int)MessageStatuses.MessageStatus.Read)));
             Core.ConditionGroupBuilder.Add(bothSides, clientDataGroup);
             clientDataGroup = Core.ConditionGroupFactory.CreateAnd();
             Core.ConditionGroupBuilder.Add(clientDataGroup, Core.ConditionFactory.Equal(Entities.ChatUserMessage.User, Core.ValueFactory.Create(req.UserId.Value)));
@@ -345,61 +344,61 @@ namespace App.Chat {
                             Entities.ChatMessage.SentDate}), true);
             message.Top = req.PageSize;
             message.Skip = (req.PageIndex * req.PageSize);
-            Queries.EntityReader reader = Core.QueryExecutor.Execute(message);
+            Queries.EntityReader reader = message.Execute();
             System.Collections.Generic.List<Messages.Message> result = new System.Collections.Generic.List<Messages.Message>();
-            System.Collections.Generic.IEnumerator<BaseClass> enumerator = Core.MessageAssembler.GetEnumerator(reader);
+            System.Collections.Generic.IEnumerator<BaseClass> enumerator = reader.GetEnumerator();
             try {
-                while (Core.RequestParser.MoveNext(enumerator)) {
+                while (enumerator.MoveNext()) {
                     Entities.ChatUserMessage messageRow = ((Entities.ChatUserMessage)(enumerator.Current));
-                    result.Add(Core.MessageDataConverter.Convert(this, messageRow));
+                    result.Add(ToMessageData(messageRow));
                 }
             }
             finally {
                 if ((enumerator != null)) {
-                    Core.StreamBuffer.Dispose(enumerator);
+                    enumerator.Dispose();
                 }
             }
-            Core.ResponseCache.SetResult(output, process, result);
+            output.SetResult(process, result);
         }
         
         public override void HandleUserRegistration(Handlers.ProcessEvent processEvent, VCLib.Common.Process process, VCLib.Common.ProcessOutput output) {
             UserEntity lostUser = null;
             UserEntity user = null;
             if ((processEvent == Handlers.ProcessEvent.Executed)) {
-                string processName = Core.SecurityProvider.GetProcessName(process);
-                if (((Core.SessionStore.AreEqual(processName, "REGISTER_USER") == true) 
-                            || (Core.SessionStore.AreEqual(processName, "REREGISTER_USER") == true))) {
-                    Clients.RegisterUserProcess registerProcess = ((Clients.RegisterUserProcess)(Core.StatusReporter.GetData(process)));
-                    Core.ProtocolHandler.Prepare(registerProcess);
-                    if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(Core.ConnectionMonitor.GetUserId(Core.CallDispatcher.GetClient(registerProcess)), ref user) == true)) {
+                string processName = process.Name;
+                if (processName == "REGISTER_USER" 
+                            || processName == "REREGISTER_USER") {
+                    Clients.RegisterUserProcess registerProcess = (Clients.RegisterUserProcess)process.Data;
+                    registerProcess.Prepare();
+                    if (Clients.UserRegistry.RegisteredUsers.TryGetValue(registerProcess.Client.UserId, ref user)) {
                         Presence.UserPresence userData = Core.ChatUserFactory.Create();
-                        Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(user))));
-                        Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(user)));
-                        Core.CallCenterBridge.SetOnline(userData, true);
-                        Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserRegister", userData));
+                        userData.UserName = user.Person.FullName.ToString();
+                        userData.UserId = (System.Guid)user.UserID;
+                        userData.IsOnline = true;
+                        SendToAllClients(new VCLib.Common.Process("UserRegister", userData));
                     }
                 }
-                else if ((Core.SessionStore.AreEqual(processName, "UNREGISTER_USER") == true)) {
-                    if ((Core.ConfigurationCache.FindParameter(process, "FromCleanupThread") == null)) {
-                        Clients.ActiveClient activeClient = (Core.StatusReporter.GetData(process) as Clients.ActiveClient);
+                else if (processName == "UNREGISTER_USER") {
+                    if ((process.FindParameter("FromCleanupThread") == null)) {
+                        Clients.ActiveClient activeClient = (process.Data as Clients.ActiveClient);
                         if ((activeClient == null)) {
-                            activeClient = ((Clients.ActiveClient)(Core.CallbackInvoker.GetCurrentClient()));
+                            activeClient = Clients.ClientManager.CurrentClient;
                         }
-                        if ((((Collections.SyncDictionary<System.Guid, UserEntity>)(Clients.UserRegistry.RegisteredUsers)).TryGetValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(activeClient))))), ref lostUser) == true)) {
+                        if (Clients.UserRegistry.RegisteredUsers.TryGetValue(activeClient.Session.UserId.Value, ref lostUser)) {
                             Presence.UserPresence userData = Core.ChatUserFactory.Create();
-                            Core.ClientRegistry.SetName(userData, Core.RequestQueue.ToText(Core.PersonNameReader.GetFullName(Core.UserPersonReader.GetPerson(lostUser))));
-                            Core.MessageEncoder.SetUserId(userData, Core.OperationContext.ToGuid(Core.UserIdReader.GetId(lostUser)));
-                            Core.CallCenterBridge.SetOnline(userData, false);
-                            Core.LockManager.InvokeSendToAllClients(this, Core.ServiceHost.CreateProcess("UserUnRegister", userData));
+                            userData.UserName = lostUser.Person.FullName.ToString();
+                            userData.UserId = (System.Guid)lostUser.UserID;
+                            userData.IsOnline = false;
+                            SendToAllClients(new VCLib.Common.Process("UserUnRegister", userData));
                         }
                     }
                 }
             }
         }
         
-        internal void SendToAllClients(VCLib.Common.Process process) {
-            foreach (Clients.ActiveClient client in Core.ClientListReader.GetClients(Clients.ClientManager.ActiveClients)) {
-                Core.MessageRouter.Send(client, process);
+        private void SendToAllClients(VCLib.Common.Process process) {
+            foreach (Clients.ActiveClient client in Clients.ClientManager.ActiveClients.Values) {
+                client.Send(process);
             }
         }
         
@@ -411,13 +410,13 @@ namespace App.Chat {
         [System.Serializable()]
         internal sealed class UserIdResolver {
             
-            public static readonly ChatProcessHandler.UserIdResolver Instance = Core.FolderWatcher.CreateUserIdResolver();
+            public static readonly ChatProcessHandler.UserIdResolver Instance = new ChatProcessHandler.UserIdResolver();
             
             public UserIdResolver() {
             }
             
             internal System.Guid GetUserGuid(Clients.ActiveClient client) {
-                return ((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client)))));
+                return client.Session.UserId.Value;
             }
         }
         
@@ -427,7 +426,7 @@ namespace App.Chat {
             }
             
             internal bool IsUserKnown(Clients.ActiveClient client) {
-                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), Core.NotificationQueue.GetValue(Core.MessageDataReader.GetUserId(data)));
+                return client.Session.UserId.Value == data.Recipient.UserId;
             }
         }
         
@@ -437,8 +436,8 @@ namespace App.Chat {
             }
             
             internal bool IsMatchingMessage(Clients.ActiveClient client) {
-                return Core.TimeoutPolicy.EqualsValue(((System.Guid)(Core.FileLoader.GetValue(Core.SessionUserIdReader.GetUserId(Core.ClientSessionReader.GetSession(client))))), ((object)(((Core.MessageDataReader.GetReceiverId(data) == null) 
-                                        ? Core.HandlerRegistry.GetSenderId(data) : Core.NotificationQueue.GetValue(Core.MessageDataReader.GetReceiverId(data))))));
+                return client.Session.UserId.Value == ((data.Recipient == null) 
+                                        ? data.SenderId : data.Recipient.UserId);
             }
         }
     }
