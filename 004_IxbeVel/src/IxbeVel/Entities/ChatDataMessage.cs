@@ -51,7 +51,7 @@ namespace IxbeVel.Entities
         {
             get
             {
-                return (ChatFile)this.GetChildObject<ChatFile>("ChatFile");
+                return this.GetChildObject<ChatFile>("ChatFile");
             }
             set
             {

@@ -24,9 +24,9 @@ namespace IxbeVel.Entities
 		/// </summary>
 		protected ChatUserMessage(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
-			return LocalSourceFactory.Create(f, @as, by);
+			return LocalSourceFactory.Create(od, apartment, pkValue);
 		}
 
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()

@@ -18,9 +18,9 @@ namespace IxbeVel.Entities
 		protected ChatFile(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		protected ChatFile(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
-			return ChatFileSelector.Select(f, @as, by);
+			return ChatFileSelector.Select(od, apartment, pkValue);
 		}
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{

@@ -21,9 +21,9 @@ namespace IxbeVel.Entities
 		protected ChatGroup(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		protected ChatGroup(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
-			return ChatGroupSelector.Select(f, @as, by);
+			return ChatGroupSelector.Select(od, apartment, pkValue);
 		}
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{

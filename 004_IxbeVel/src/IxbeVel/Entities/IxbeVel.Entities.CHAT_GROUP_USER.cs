@@ -17,9 +17,9 @@ namespace IxbeVel.Entities
 		protected ChatGroupUser(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		protected ChatGroupUser(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
-			return ChatGroupUserSelector.Select(f, @as, by);
+			return ChatGroupUserSelector.Select(od, apartment, pkValue);
 		}
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{

@@ -21,9 +21,9 @@ namespace IxbeVel.Entities
 		/// <summary>
 		/// Overridden again in ChatTextMessage, so the selector used depends on the runtime type.
 		/// </summary>
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
-			return ChatMessageSelector.Select(f, @as, by);
+			return ChatMessageSelector.Select(od, apartment, pkValue);
 		}
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{

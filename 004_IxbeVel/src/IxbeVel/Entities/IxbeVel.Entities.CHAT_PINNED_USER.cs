@@ -18,10 +18,10 @@ namespace IxbeVel.Entities
 		protected ChatPinnedUser(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue) : base(od, apartment, pkValue) {}
 		protected ChatPinnedUser(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
-		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager f, VCLib.ExpressionsEx.Apartment @as, object by)
+		protected override VCLib.AccessLayer.Data BuildSelectQuery(VCLib.Entities.Manager od, VCLib.ExpressionsEx.Apartment apartment, object pkValue)
 		{
 			// Loads a row by key through the selector for this entity only.
-			return ChatPinnedUserSelector.Select(f, @as, by);
+			return ChatPinnedUserSelector.Select(od, apartment, pkValue);
 		}
 		protected override VCLib.AccessLayer.Data BuildDefaultQuery()
 		{
