@@ -12,7 +12,7 @@ namespace App.Data
         /// <summary>
         /// Readonly, so these are set only at construction and never replaced.
         /// </summary>
-        private readonly ProviderBase _kernelBind;
+        private readonly ProviderBase _provider;
 
         private readonly IDbConnection _connection;
 

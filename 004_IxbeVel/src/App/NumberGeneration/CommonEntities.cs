@@ -18,9 +18,7 @@ namespace App.NumberGeneration
 
             // The process result is unboxed as int; a result of any other type throws
             // InvalidCastException.
-            int i = (int)VCLib.Common.ApplyingProcessor.Execute(p.CreateDynamicProcess(), p);
-
-            return i;
+            return (int)VCLib.Common.ApplyingProcessor.Execute(p.CreateDynamicProcess(), p);
         }
     }
 }
@@ -32,10 +30,10 @@ namespace App.ChatPackets
         /// <summary>
         /// Builds a chat process for the packet type and runs it at once, returning its raw result.
         /// </summary>
-        public static object CreateChatPacket(string onemsgName, object inData)
+        public static object CreateChatPacket(string packetType, object inData)
         {
             var p = VCLib.Common.Functions.CreateSystem("ChatProcess", inData);
-            p.CreateAttribute("PacketType", onemsgName);
+            p.CreateAttribute("PacketType", packetType);
             return VCLib.Common.ApplyingProcessor.Execute(p.CreateDynamicProcess(), p);
         }
 
@@ -43,10 +41,10 @@ namespace App.ChatPackets
         /// Builds the same chat process as CreateChatPacket but returns it without running it, so
         /// the caller decides when to execute it.
         /// </summary>
-        public static Process CreateChatProcess(string onemsgName, object inData)
+        public static Process CreateChatProcess(string packetType, object inData)
         {
             var p = VCLib.Common.Functions.CreateSystem("ChatProcess", inData);
-            p.CreateAttribute("PacketType", onemsgName);
+            p.CreateAttribute("PacketType", packetType);
             return p;
         }
     }
@@ -383,7 +381,7 @@ namespace App.Time
                 // below the cached one (a wrap or restart), or when the extrapolated time lands on
                 // a different day from the cached one. Ticks are milliseconds times 10000, so 1500
                 // ms elapsed adds 15,000,000 ticks.
-                if ((GetDateTimeTicksCache == 0) || (GetDateTimeTicksCache > currentTickCount) || (GetDateTimeCache.Day != new DateTime(GetDateTimeCache.Ticks + ((currentTickCount - GetDateTimeTicksCache) * 10000)).Day))
+                if ((GetDateTimeTicksCache == 0) || (GetDateTimeTicksCache > currentTickCount) || (GetDateTimeCache.Day != new DateTime(GetDateTimeCache.Ticks + ((currentTickCount - GetDateTimeTicksCache) * TimeSpan.TicksPerMillisecond)).Day))
                 {
                     // Round trip to the server; the result is cast straight to DateTime, so any
                     // other return type throws InvalidCastException.
