@@ -86,7 +86,7 @@ namespace EntityExport
                         Core.FieldListWriter.Add(result, expression);
                     }
                     query.Select = result;
-                    using (var command = new QueryCommand(query))
+                    using (var command = Core.CommandFactory.Create(query))
 
                     using (var stream = new MemoryStream())
                     {
